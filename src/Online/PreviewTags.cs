@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using ZenriVel.DotNetShared;
+
+
+namespace ZenriVel.DotNetShared.Online {
+    /// <summary>
+    /// Process-wide list of preview tags read from a text file on the server.
+    /// </summary>
+    public class PreviewTags {
+
+        private readonly List<string> _tags;
+        private static readonly PreviewTags _instance;
+
+
+        private PreviewTags() {
+            _tags = new List<string>();
+
+            Tags = _tags.AsReadOnly();
+        }
+
+        public static PreviewTags Instance => _instance;
+
+        public IReadOnlyList<string> Tags { get; }
+
+        public async Task DownloadDataAsync() {
+
+            // Milliseconds of the clock, appended as a query value so each request URL differs.
+            var currentSecond = System.DateTime.Now.Millisecond;
+            var currentSecondText = currentSecond.ToString();
+            var fullUrl = OnlineClient.UrlCombine(RALLEREXRegistry.RALLEREXServer, "Hacks/preview.txt");
+            var offlinePath = OnlineClient.GetOfflinePath(fullUrl);
+
+            // Cleared before the download, so a failure leaves the list empty rather than stale.
+            _tags.Clear();
+
+            if (string.IsNullOrEmpty(offlinePath )) {
+                throw new InvalidOperationException("Bad offline path: " + fullUrl);
+            }
+
+            await OnlineClient.Instance.DownloadToDiskAsync(fullUrl + "?i=" +
+                                                            currentSecondText, offlinePath, 72);
+
+            // Each line is trimmed; blank lines and lines over 99 characters are skipped, and at
+            // most 9999 tags are kept.
+            if (File.Exists(offlinePath)) {
+                foreach (var tempLoopVariable in File.ReadLines(offlinePath)) {
+                    var tempTag = tempLoopVariable.Trim();
+                    if (tempTag.Length > 0) {
+                        if (tempTag.Length <= 99) {
+                            if (_tags.Count < 9999) {
+                                _tags.Add(tempTag);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+
+        static PreviewTags() {
+            _instance = new PreviewTags();
+        }
+
+    }
+}

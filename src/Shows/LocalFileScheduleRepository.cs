@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace ZenriVel.DotNetShared.Shows;
+
+/// <summary>
+/// Keeps shows in a JSON settings file. Reads and writes hold settingsLock. Events are raised after
+/// the lock is released.
+/// </summary>
+public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IScheduleRepository
+{
+	private const string LogSource = "Scheduler";
+
+	private readonly Log log;
+
+	private readonly JsonSettingsManager<ZenriVel.DotNetShared.Shows.Internal.ShowScheduleSettings> settingsFile;
+
+	private readonly object settingsLock = new object();
+
+	public event EventHandler<ScheduledShowChangeEventArgs> ShowsAdded;
+
+	public event EventHandler<ScheduledShowChangeEventArgs> ShowsUpdated;
+
+	public event EventHandler<ScheduledShowChangeEventArgs> ShowsRemoved;
+
+	public LocalFileScheduleRepository(Log log, string scheduleFilepath)
+	{
+		this.log = log;
+		settingsFile = ((!string.IsNullOrEmpty(scheduleFilepath)) ? new JsonSettingsManager<ZenriVel.DotNetShared.Shows.Internal.ShowScheduleSettings>(scheduleFilepath) : new JsonSettingsManager<ZenriVel.DotNetShared.Shows.Internal.ShowScheduleSettings>());
+		// Migration runs only when no settings file exists yet.
+		if (!File.Exists(settingsFile.Filepath))
+		{
+			new WeekAndCalendarScheduleMigrator(log).Migrate(settingsFile);
+		}
+		// Entry ids must be unique across all shows. A repeated id gets a new Guid in memory, and
+		// that is saved on the next write.
+		HashSet<Guid> hashSet = new HashSet<Guid>();
+		foreach (ZenriVel.DotNetShared.Shows.Internal.Show show in settingsFile.Settings.Shows)
+		{
+			foreach (ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry scheduleEntry in show.ScheduleEntries)
+			{
+				if (!hashSet.Add(scheduleEntry.Id))
+				{
+					scheduleEntry.Id = Guid.NewGuid();
+				}
+			}
+		}
+		this.log.LogInfo("Scheduler", "Schedule loaded");
+	}
+
+	public IList<ScheduledShow> GetScheduledShows()
+	{
+		lock (settingsLock)
+		{
+			return settingsFile.Settings.Shows.Select(CreateScheduledShow).ToList();
+		}
+	}
+
+	public IList<OnDemandShow> GetOnDemandShows()
+	{
+		lock (settingsLock)
+		{
+			return settingsFile.Settings.Shows.Select(CreateOnDemandShow).ToList();
+		}
+	}
+
+	/// <summary>
+	/// Returns only the first conflict found, or null. Inactive shows never conflict, and inactive
+	/// shows in the store are skipped.
+	/// </summary>
+	public ScheduleConflict? CheckForScheduleConflicts(ScheduledShow newShow, ILatLon geoLocation)
+	{
+		if (!newShow.IsActive)
+		{
+			return null;
+		}
+		DateOnly currentDate = DateOnly.FromDateTime(DateTime.Now);
+		// Within the new show, only entry 0 is compared with each other entry. Pairs that do not
+		// include entry 0 are not checked.
+		for (int i = 1; i < newShow.ScheduleEntries.Count; i++)
+		{
+			ScheduleOverlap intraShowOverlap = newShow.ScheduleEntries[0].GetOverlap(newShow.ScheduleEntries[i], currentDate, geoLocation);
+			if (intraShowOverlap != null)
+			{
+				return new ScheduleConflict(newShow.Show, newShow.ScheduleEntries[0], newShow.Show, newShow.ScheduleEntries[i], intraShowOverlap);
+			}
+		}
+		// The stored copy of the same show is left out, so an edit is not compared with itself.
+		List<ScheduledShow> list = (from s in GetScheduledShows()
+			where s.Show.Id != newShow.Show.Id && s.IsActive
+			select s).ToList();
+		foreach (ScheduleEntry scheduleEntry in newShow.ScheduleEntries)
+		{
+			foreach (ScheduledShow item in list)
+			{
+				foreach (ScheduleEntry scheduleEntry2 in item.ScheduleEntries)
+				{
+					ScheduleOverlap overlap = scheduleEntry.GetOverlap(scheduleEntry2, currentDate, geoLocation);
+					if (overlap != null)
+					{
+						return new ScheduleConflict(newShow.Show, scheduleEntry, item.Show, scheduleEntry2, overlap);
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	public void AddOrUpdateShow(ScheduledShow show)
+	{
+		List<ScheduledShow> list = new List<ScheduledShow>();
+		List<ScheduledShow> list2 = new List<ScheduledShow>();
+		lock (settingsLock)
+		{
+			// A matching id is an update; any other id is an add. On an update, fields not copied
+			// here are kept as stored.
+			ZenriVel.DotNetShared.Shows.Internal.Show show2 = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == show.Show.Id);
+			if (show2 != null)
+			{
+				show2.Name = show.Show.Name;
+				show2.Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences);
+				show2.IsActive = show.IsActive;
+				show2.LastModified = show.LastModified;
+				show2.ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList();
+				list2.Add(show);
+			}
+			else
+			{
+				settingsFile.Settings.Shows.Add(new ZenriVel.DotNetShared.Shows.Internal.Show
+				{
+					Id = show.Show.Id,
+					IsActive = show.IsActive,
+					LastModified = show.LastModified,
+					Name = show.Show.Name,
+					Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences),
+					ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList()
+				});
+				list.Add(show);
+			}
+			// A failed save is only logged, so the events still fire and memory can differ from
+			// disk.
+			if (list2.Any() || list.Any())
+			{
+				SaveSettings();
+			}
+		}
+		if (list2.Any())
+		{
+			this.ShowsUpdated?.Invoke(this, new ScheduledShowChangeEventArgs(list2));
+		}
+		if (list.Any())
+		{
+			this.ShowsAdded?.Invoke(this, new ScheduledShowChangeEventArgs(list));
+		}
+	}
+
+	public void RemoveShows(IEnumerable<Guid> showIds)
+	{
+		List<ScheduledShow> list = new List<ScheduledShow>();
+		lock (settingsLock)
+		{
+			foreach (Guid showId in showIds)
+			{
+				// Unknown ids are skipped without error. Events report the removed shows as they
+				// were stored.
+				ZenriVel.DotNetShared.Shows.Internal.Show show = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == showId);
+				if (show != null)
+				{
+					settingsFile.Settings.Shows.Remove(show);
+					list.Add(CreateScheduledShow(show));
+				}
+			}
+			if (list.Any())
+			{
+				SaveSettings();
+			}
+		}
+		if (list.Any())
+		{
+			this.ShowsRemoved?.Invoke(this, new ScheduledShowChangeEventArgs(list));
+		}
+	}
+
+	private void SaveSettings()
+	{
+		try
+		{
+			settingsFile.Save();
+		}
+		catch (Exception arg)
+		{
+			log.LogError("Scheduler", "Show schedule settings could not be saved.", arg);
+		}
+	}
+
+	private static ScheduledShow CreateScheduledShow(ZenriVel.DotNetShared.Shows.Internal.Show showData)
+	{
+		return new ScheduledShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences)), showData.IsActive, showData.LastModified, showData.ScheduleEntries.Select(CreateScheduledEntry).ToList());
+	}
+
+	private static OnDemandShow CreateOnDemandShow(ZenriVel.DotNetShared.Shows.Internal.Show showData)
+	{
+		// Reads LastOnDemandOptions directly, so it is expected to be non-null for every stored
+		// show.
+		return new OnDemandShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences)), new OnDemandShowOptions(showData.LastOnDemandOptions.StartTime, showData.LastOnDemandOptions.EndTime));
+	}
+
+	private static ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry CreateScheduledEntry(ScheduleEntry entry)
+	{
+		return new ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry
+		{
+			Id = entry.Id,
+			StartDate = entry.StartDate.ToDateTime(TimeOnly.MinValue, DateTimeKind.Local),
+			EndDate = entry.EndDate.ToDateTime(TimeOnly.MinValue, DateTimeKind.Local),
+			StartTimeType = entry.StartTimeType,
+			StartTimeOffset = entry.StartTimeOffset,
+			StartTime = entry.StartTime.ToTimeSpan(),
+			EndTimeType = entry.EndTimeType,
+			EndTimeOffset = entry.EndTimeOffset,
+			EndTime = entry.EndTime.ToTimeSpan(),
+			Sunday = entry.DaysOfWeek.Contains(DayOfWeek.Sunday),
+			Monday = entry.DaysOfWeek.Contains(DayOfWeek.Monday),
+			Tuesday = entry.DaysOfWeek.Contains(DayOfWeek.Tuesday),
+			Wednesday = entry.DaysOfWeek.Contains(DayOfWeek.Wednesday),
+			Thursday = entry.DaysOfWeek.Contains(DayOfWeek.Thursday),
+			Friday = entry.DaysOfWeek.Contains(DayOfWeek.Friday),
+			Saturday = entry.DaysOfWeek.Contains(DayOfWeek.Saturday)
+		};
+	}
+
+	private static ScheduleEntry CreateScheduledEntry(ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry entry)
+	{
+		Guid id = entry.Id;
+		DateOnly? startDate;
+		if (!entry.StartDate.HasValue)
+		{
+			DateOnly? dateOnly = null;
+			startDate = dateOnly;
+		}
+		else
+		{
+			startDate = DateOnly.FromDateTime(entry.StartDate.Value);
+		}
+		DateOnly? endDate;
+		if (!entry.EndDate.HasValue)
+		{
+			DateOnly? dateOnly = null;
+			endDate = dateOnly;
+		}
+		else
+		{
+			endDate = DateOnly.FromDateTime(entry.EndDate.Value);
+		}
+		// TimeOnly cannot hold 24:00 or more, so an end time of a whole day or longer is stored as
+		// TimeOnly.MaxValue, just before midnight.
+		return new ScheduleEntry(id, startDate, endDate, entry.StartTimeType, entry.StartTimeOffset, TimeOnly.FromTimeSpan(entry.StartTime), entry.EndTimeType, entry.EndTimeOffset, (entry.EndTime.TotalDays < 1.0) ? TimeOnly.FromTimeSpan(entry.EndTime) : TimeOnly.MaxValue, GetDaysOfWeek(entry));
+	}
+
+	private static HashSet<DayOfWeek> GetDaysOfWeek(ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry entry)
+	{
+		HashSet<DayOfWeek> hashSet = new HashSet<DayOfWeek>();
+		if (entry.Sunday)
+		{
+			hashSet.Add(DayOfWeek.Sunday);
+		}
+		if (entry.Monday)
+		{
+			hashSet.Add(DayOfWeek.Monday);
+		}
+		if (entry.Tuesday)
+		{
+			hashSet.Add(DayOfWeek.Tuesday);
+		}
+		if (entry.Wednesday)
+		{
+			hashSet.Add(DayOfWeek.Wednesday);
+		}
+		if (entry.Thursday)
+		{
+			hashSet.Add(DayOfWeek.Thursday);
+		}
+		if (entry.Friday)
+		{
+			hashSet.Add(DayOfWeek.Friday);
+		}
+		if (entry.Saturday)
+		{
+			hashSet.Add(DayOfWeek.Saturday);
+		}
+		return hashSet;
+	}
+}
