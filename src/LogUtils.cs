@@ -27,6 +27,11 @@ public class LogUtils
     public int ErrorCount { get; private set; }
 
     /// <summary>
+    /// The host's logger factory once Global.Init has run, else null.
+    /// </summary>
+    public ILoggerFactory? LogFactory => Global.IsInitialized ? Global.LogFactory : null;
+
+    /// <summary>
     /// Logs a critical error message to RALLEREX for marking blame via the specified logger.
     /// </summary>
     /// <remarks>If the logger parameter is null, no action is taken. Exceptions encountered during logging

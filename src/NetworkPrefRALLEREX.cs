@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using ZenriVel.DotNetShared.RALLEREX.Hardware.NetworkControllers;
-using ZenriVel.DotNetShared.RALLEREX.Preferences;
 
 namespace ZenriVel.DotNetShared;
 

@@ -464,7 +464,7 @@ namespace ZenriVel.DotNetShared
 
         }
 
-        public static string FormatAboutText(string productName, string appVersion, ISystemInfo systemInfo, ILORActivation activation, string copyright, string openglVersion)
+        public static string FormatAboutText(string productName, string appVersion, OS.Interfaces.ISystemInfo systemInfo, ILORActivation activation, string copyright, string openglVersion)
         {
             // Add stuff common to every application.
             var sb = new System.Text.StringBuilder();

@@ -20,7 +20,7 @@ namespace ZenriVel.DotNetShared
 
 		public abstract void SetBulbColor(int bulbIdx, System.Drawing.Color color, byte opacity);
 
-		public abstract int AddBulbShape(float centerX, float centerY, float width, float height, PropBulbShapes bulbShape);
+		public abstract int AddBulbShape(float centerX, float centerY, float width, float height, LightBulbs.PropBulbShapes bulbShape);
 
 		protected abstract PrimitiveType GLPrimitive { get; }
 

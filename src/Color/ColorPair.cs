@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Reflection;
 
-namespace ZenriVel.DotNetShared.Color
+namespace ZenriVel.DotNetShared.Colors
 {
     using Color = System.Drawing.Color;
 

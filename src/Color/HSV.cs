@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Reflection;
 
-namespace ZenriVel.DotNetShared.Color
+namespace ZenriVel.DotNetShared.Colors
 {
     using Color = System.Drawing.Color;
 

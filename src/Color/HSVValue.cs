@@ -2,7 +2,7 @@ using System.Drawing;
 using System;
 using System.Reflection;
 
-namespace ZenriVel.DotNetShared.Color
+namespace ZenriVel.DotNetShared.Colors
 {
     using Color = System.Drawing.Color;
 

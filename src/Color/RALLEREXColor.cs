@@ -1,4 +1,4 @@
-namespace ZenriVel.DotNetShared.Color;
+namespace ZenriVel.DotNetShared.Colors;
 
 /// <summary>
 /// Immutable 8-bit-per-channel colour; alpha defaults to fully opaque (255) in every constructor.

@@ -1,4 +1,4 @@
-namespace ZenriVel.DotNetShared.Color;
+namespace ZenriVel.DotNetShared.Colors;
 
 /// <summary>
 /// Splits an RGB colour into a white channel plus the remaining colour.

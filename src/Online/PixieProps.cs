@@ -25,7 +25,7 @@ public class PixieProps
 
     public static void LoadFile()
     {
-        string? dataDir = Global.RALLEREXPath.GetDirectory(OS.Interfaces.PathIds.RALLEREXInternal_Downloads);
+        string? dataDir = Global.RALLEREXPath.GetDirectory(PathIds.RALLEREXInternal_Downloads);
         if (!string.IsNullOrEmpty(dataDir))
         {
             LoadFile(Path.Combine(dataDir, PropTableFileOffline));
@@ -91,7 +91,7 @@ public class PixieProps
     public static async Task DownloadDataAsync(CancellationToken token)
     {
         string uri = OnlineClient.UrlCombine(Global.RALLEREXPath.RALLEREXServer, PropTableFileOnline);
-        string? dataDir = Global.RALLEREXPath.GetDirectory(OS.Interfaces.PathIds.RALLEREXInternal_Downloads);
+        string? dataDir = Global.RALLEREXPath.GetDirectory(PathIds.RALLEREXInternal_Downloads);
         if (string.IsNullOrEmpty(dataDir))
         {
             return;

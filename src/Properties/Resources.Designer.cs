@@ -1930,6 +1930,24 @@ namespace ZenriVel.DotNetShared.Properties {
             }
         }
         
+        public static string RegistryMonitor_Disposed_RegistryMonitor_default_ {
+            get {
+                return ResourceManager.GetString("RegistryMonitor_Disposed_RegistryMonitor_default_", resourceCulture);
+            }
+        }
+        
+        public static string RegistryMonitor_RegChangeNotifyFilter_cannot_be_changed_while_monitoring_ {
+            get {
+                return ResourceManager.GetString("RegistryMonitor_RegChangeNotifyFilter_cannot_be_changed_while_monitoring_", resourceCulture);
+            }
+        }
+        
+        public static string RegistryMonitor_RegistryMonitor_name_cannot_be_null_ {
+            get {
+                return ResourceManager.GetString("RegistryMonitor_RegistryMonitor_name_cannot_be_null_", resourceCulture);
+            }
+        }
+        
         public static string ResetArtNetPortLabel {
             get {
                 return ResourceManager.GetString("ResetArtNetPortLabel", resourceCulture);

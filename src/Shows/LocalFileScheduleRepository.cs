@@ -120,7 +120,7 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 			if (show2 != null)
 			{
 				show2.Name = show.Show.Name;
-				show2.Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences);
+				show2.Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.PathIds.Sequences);
 				show2.IsActive = show.IsActive;
 				show2.LastModified = show.LastModified;
 				show2.ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList();
@@ -134,7 +134,7 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 					IsActive = show.IsActive,
 					LastModified = show.LastModified,
 					Name = show.Show.Name,
-					Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences),
+					Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.PathIds.Sequences),
 					ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList()
 				});
 				list.Add(show);
@@ -197,14 +197,14 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 
 	private static ScheduledShow CreateScheduledShow(ZenriVel.DotNetShared.Shows.Internal.Show showData)
 	{
-		return new ScheduledShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences)), showData.IsActive, showData.LastModified, showData.ScheduleEntries.Select(CreateScheduledEntry).ToList());
+		return new ScheduledShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.PathIds.Sequences)), showData.IsActive, showData.LastModified, showData.ScheduleEntries.Select(CreateScheduledEntry).ToList());
 	}
 
 	private static OnDemandShow CreateOnDemandShow(ZenriVel.DotNetShared.Shows.Internal.Show showData)
 	{
 		// Reads LastOnDemandOptions directly, so it is expected to be non-null for every stored
 		// show.
-		return new OnDemandShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences)), new OnDemandShowOptions(showData.LastOnDemandOptions.StartTime, showData.LastOnDemandOptions.EndTime));
+		return new OnDemandShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.PathIds.Sequences)), new OnDemandShowOptions(showData.LastOnDemandOptions.StartTime, showData.LastOnDemandOptions.EndTime));
 	}
 
 	private static ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry CreateScheduledEntry(ScheduleEntry entry)

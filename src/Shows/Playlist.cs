@@ -186,9 +186,9 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 			Serialize.LongToText((int)MusicalType),
 			Serialize.LongToText((int)PlaylistType),
 			Serialize.LongToText((int)Delay.TotalSeconds),
-			global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathToText(Cleanup?.Filename ?? string.Empty, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences),
+			global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathToText(Cleanup?.Filename ?? string.Empty, ZenriVel.DotNetShared.PathIds.Sequences),
 			(Filenames.Count == 0) ? string.Empty : Serialize.ListToText(from s in Filenames
-				select global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathToText(s.Filename, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences)),
+				select global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathToText(s.Filename, ZenriVel.DotNetShared.PathIds.Sequences)),
 			Serialize.BooleanToText(LightsOffAtEnd),
 			Serialize.BooleanToText(ShuffleAllowsBackToBack),
 			Serialize.BooleanToText(ShuffleWithReplacement),
@@ -222,11 +222,11 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 		Delay = TimeSpan.FromSeconds((int)Serialize.LongFromText(list[3]));
 		// Cleanup is always created here, even when the text has an empty path, so index 10 can
 		// set its timecode.
-		Cleanup = new FilenameTimecode(global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathFromText(list[4], ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences));
+		Cleanup = new FilenameTimecode(global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathFromText(list[4], ZenriVel.DotNetShared.PathIds.Sequences));
 		List<string> filenames = Serialize.ListFromText(list[5]);
 		foreach (string text2 in filenames)
 		{
-			string filename = global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathFromText(text2, ZenriVel.DotNetShared.OS.Interfaces.PathIds.Sequences);
+			string filename = global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathFromText(text2, ZenriVel.DotNetShared.PathIds.Sequences);
 			Filenames.Add(new FilenameTimecode(filename));
 		}
 		if (list.Count > 6)

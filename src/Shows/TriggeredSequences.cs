@@ -58,11 +58,11 @@ namespace ZenriVel.DotNetShared.Shows {
 			// The first sequence is written before the trigger, and the rest after it. ToText
 			// therefore needs at least one sequence, or indexing [0] throws.
 			List<string> elements = new() {
-				Global.RALLEREXPath.FilepathToText(this.sequences[0], OS.Interfaces.PathIds.Sequences),
+				Global.RALLEREXPath.FilepathToText(this.sequences[0], PathIds.Sequences),
 				this.Trigger.ToText()
 			};
 			for (int ndx = 1; ndx < this.sequences.Count; ndx++) {
-				elements.Add(Global.RALLEREXPath.FilepathToText(this.sequences[ndx], OS.Interfaces.PathIds.Sequences));
+				elements.Add(Global.RALLEREXPath.FilepathToText(this.sequences[ndx], PathIds.Sequences));
 			}
 
 			return Serialize.ListToText(elements);
@@ -79,10 +79,10 @@ namespace ZenriVel.DotNetShared.Shows {
 				                                 elements.Count);
 			}
 
-			this.sequences.Add(Global.RALLEREXPath.FilepathFromText(elements[0], OS.Interfaces.PathIds.Sequences));
+			this.sequences.Add(Global.RALLEREXPath.FilepathFromText(elements[0], PathIds.Sequences));
 			this.Trigger = Trigger.FromText(elements[1]);
 			for (int ndx = 2; ndx < elements.Count; ndx++) {
-				this.sequences.Add(Global.RALLEREXPath.FilepathFromText(elements[ndx], OS.Interfaces.PathIds.Sequences));
+				this.sequences.Add(Global.RALLEREXPath.FilepathFromText(elements[ndx], PathIds.Sequences));
 			}
 		}
 
