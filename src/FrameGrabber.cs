@@ -106,7 +106,7 @@ namespace ZenriVel.DotNetShared
             try
             {
                 frameGrabber = this.CreateFrameGrabber(filename);
-                frameGrabber.Open(TimeSpan.Zero, token);
+                frameGrabber.Open(token);
                 toReturn = frameGrabber.GetFrameAt(0) != null;
 
             }

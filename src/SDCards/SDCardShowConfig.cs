@@ -81,9 +81,9 @@ namespace ZenriVel.DotNetShared.SDCards
         /// Indicates that the content of this sequence also contains G3-only CIRCUITS commands
         /// </summary>
         public bool G3OrNewer { get; set; } = false;
-        public SDBetweenShows BetweenShowOpt { get; set; } = SDBetweenShows.RALLEREXAlwaysShowWherePlay;
-        public SDScheduleType PlaySchedType { get; set; } = SDScheduleType.First;
-        public SDPlayType PlayType { get; set; } = SDPlayType.Scheduled;
+        public SDBetweenShows BetweenShowOpt { get; set; } = SDBetweenShows.On;
+        public SDScheduleType PlaySchedType { get; set; } = SDScheduleType.Continuous;
+        public SDPlayType PlayType { get; set; } = SDPlayType.Schedule;
         public List<Card> Cards { get; } = new List<Card>();
 
         /// <summary>
