@@ -41,7 +41,7 @@ public static class PostInstall {
         var good = IsInstalled && InstalledVersion >= 57;
 
         if (good) {
-            var mainPath = RALLEREXPath.Instance.GetDirectory(PathIds.App);
+            var mainPath = Global.RALLEREXPath.GetDirectory(PathIds.App);
             var newPath = AppContext.BaseDirectory;
 
             // The registered app folder must be the folder this process runs from, so a copy run
@@ -50,14 +50,15 @@ public static class PostInstall {
         }
 
         if (good) {
-            // A telemetry choice still at Ask means setup never finished asking the user.
-            good = RALLEREXRegistry.Instance.TelemetryOption != TelemetryOption.Ask;
+            // A telemetry choice still at Unknown means setup never finished asking the user.
+            good = (TelemetryOptions)RALLEREXRegistry.GetIntegerValue(RALLEREXRegistry.SharedKeyName,
+                IRegistryKeys.TelemetryOption, 0) != TelemetryOptions.Unknown;
         }
 
         // Runs even after an earlier check failed; every path id must resolve to a non-empty
         // directory, and must exist on disk only when checkPathsExist is set.
         foreach (PathIds pathItem in Enum.GetValues(typeof(PathIds))) {
-            var tempChk = RALLEREXPath.Instance.GetDirectory(pathItem);
+            var tempChk = Global.RALLEREXPath.GetDirectory(pathItem);
 
             if (string.IsNullOrEmpty(tempChk)) {
                 good = false;

@@ -27,6 +27,17 @@ namespace ZenriVel.DotNetShared
             return value;
         }
 
+        /// <summary>
+        /// Writes a string value, creating the subkey when missing.
+        /// </summary>
+        public static void SetStringValue(string subkey, string name, string value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(subkey))
+            {
+                key.SetValue(name, value, RegistryValueKind.String);
+            }
+        }
+
         internal static string GetDirectory(string dircode)
         {
             return GetStringValue(RALLEREXKeyName("Shared"), dircode);
@@ -48,6 +59,17 @@ namespace ZenriVel.DotNetShared
             return value;
         }
 
+        /// <summary>
+        /// Writes a DWORD value, creating the subkey when missing.
+        /// </summary>
+        public static void SetIntegerValue(string subkey, string name, int value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(subkey))
+            {
+                key.SetValue(name, value, RegistryValueKind.DWord);
+            }
+        }
+
         public static bool GetBooleanValue(string subkey, string name, bool defaultValue = false)
         {
             int value = GetIntegerValue(subkey, name, defaultValue ? 1 : 0);
@@ -66,7 +88,12 @@ namespace ZenriVel.DotNetShared
             return rallerexKeyName;
         }
 
-        private static string SharedKeyName(string keyName)
+        /// <summary>
+        /// The suite's Shared key.
+        /// </summary>
+        public static string SharedKeyName => RALLEREXKeyName("Shared");
+
+        public static string SharedSubKeyName(string keyName)
         {
             return RALLEREXKeyName("Shared") + @"\" + keyName;
         }
@@ -97,14 +124,14 @@ namespace ZenriVel.DotNetShared
             {
                 // The port is found in two steps: Shared\NetVersion "Ver" names the subkey to
                 // read, so Ver "2" means Shared\Network2. A gap at either step gives 8837.
-                string versionKeyName = GetStringValue(SharedKeyName("NetVersion"), "Ver");
+                string versionKeyName = GetStringValue(SharedSubKeyName("NetVersion"), "Ver");
                 if (string.IsNullOrEmpty(versionKeyName)) return DEFAULT_LISTENER_PORT;
 
                 string networkKeyName = "Network" + versionKeyName;
 
                 int listenerPort;
 
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SharedKeyName(networkKeyName)))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SharedSubKeyName(networkKeyName)))
                 {
                     listenerPort = (key == null) ? DEFAULT_LISTENER_PORT : (int)key.GetValue("DMXListenerPort", DEFAULT_LISTENER_PORT);
                 }

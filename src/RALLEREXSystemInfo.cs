@@ -2,16 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using Microsoft.Extensions.Logging;
 
 namespace ZenriVel.DotNetShared;
 
 [System.Reflection.Obfuscation(Exclude = false, Feature = "preset(maximum)")]
-public class RALLEREXSystemInfo
+public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
 {
     private string CPUDesc { get; }
     private string Win32Desc { get; }
     private string Win32Arch { get; }
     private string Win32_version { get; }
+    private string Win32Memory { get; }
     private List<string> mGraphicsDesc { get; }
     public int AppBits { get; }
 
@@ -21,6 +23,7 @@ public class RALLEREXSystemInfo
         Win32Desc = string.Empty;
         Win32Arch = string.Empty;
         Win32_version = string.Empty;
+        Win32Memory = string.Empty;
         mGraphicsDesc = new List<string>();
 
         //App stuff
@@ -55,7 +58,7 @@ public class RALLEREXSystemInfo
         {
             var win32Os = new ManagementObjectSearcher("Select * from Win32_Processor");
             var os = win32Os.Get().Cast<ManagementObject>().First();
-            Win32Arch = (string)os["AddressWidth"];
+            Win32Arch = Convert.ToString(os["AddressWidth"]) ?? string.Empty;
         }
         catch (Exception)
         {
@@ -67,6 +70,16 @@ public class RALLEREXSystemInfo
             var win32Os = new ManagementObjectSearcher("Select * from Win32_OperatingSystem");
             var os = win32Os.Get().Cast<ManagementObject>().First();
             Win32_version = (string)os["Version"];
+        }
+        catch (Exception)
+        {
+            //do nothing
+        }
+        try
+        {
+            var win32Cs = new ManagementObjectSearcher("Select * from Win32_ComputerSystem");
+            var cs = win32Cs.Get().Cast<ManagementObject>().First();
+            Win32Memory = $"{Convert.ToUInt64(cs["TotalPhysicalMemory"]) / (1024.0 * 1024 * 1024):0.0} GB";
         }
         catch (Exception)
         {
@@ -100,6 +113,24 @@ public class RALLEREXSystemInfo
 
     public string OsVersion => Win32_version;
     public List<string> GraphicsDesc => mGraphicsDesc;
+
+    public string OsNameAndVersion => $"{OsName} {OsVersion}".Trim();
+
+    /// <summary>
+    /// Installed physical memory, e.g. "15.9 GB"; empty when it could not be read.
+    /// </summary>
+    public string TotalMemory => Win32Memory;
+
+    public void WriteToLog(ILogger logger, string appVersionText)
+    {
+        logger.LogInformation("Version {Version} ({AppBits}-bit)", appVersionText, AppBits);
+        logger.LogInformation("OS: {Os} ({Architecture}-bit)", OsNameAndVersion, OsArchitecture);
+        logger.LogInformation("CPU: {Cpu}, memory: {Memory}", CpuName, TotalMemory);
+        foreach (var desc in GraphicsDesc)
+        {
+            logger.LogInformation("Graphics: {Graphics}", desc);
+        }
+    }
 
     /// <summary>
     /// Null or empty input gives an empty string, never null.

@@ -381,8 +381,8 @@ public class ComputerIdItem
 
     public override string ToString()
     {
-        string str = BitLength.ToString();
-        string avail = Available ? "1" : "0";
+        string str = BitLength.ToString("X2");
+        string avail = Available ? "01" : "00";
         string val = TextUtils.ByteArrayToHexString(Value, "", 0, 99999);
 
         return str + avail + val;
