@@ -21,8 +21,7 @@ public static class PostInstall {
 
     public static string AppVersionPublic {
         get {
-            // Uses Revision, not Build, so "60.4.2" gives "60.4.-1" because Revision is unset.
-            var temp = AppVersion.Major + "." + AppVersion.Minor + "." + AppVersion.Revision;
+            var temp = AppVersion.Major + "." + AppVersion.Minor + "." + AppVersion.Build;
             return temp;
         }
     }

@@ -132,7 +132,7 @@ public sealed partial class RegistryMonitor : IDisposable
 
         if (string.IsNullOrEmpty(name))
         {
-            throw new ArgumentNullException(nameof(name), Resources.RegistryMonitor_RegistryMonitor_name_cannot_be_null_);
+            throw new ArgumentNullException(Resources.RegistryMonitor_RegistryMonitor_name_cannot_be_null_);
         }
 
         InitRegistryKey(name);

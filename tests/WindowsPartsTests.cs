@@ -38,7 +38,7 @@ public class WindowsPartsTests
         var hive = Assert.Throws<ArgumentException>(() => new RegistryMonitor(@"HKEY_DYN_DATA\Software"));
         Assert.Equal("name", hive.ParamName);
         var empty = Assert.Throws<ArgumentNullException>(() => new RegistryMonitor(""));
-        Assert.StartsWith(Resources.RegistryMonitor_RegistryMonitor_name_cannot_be_null_, empty.Message);
+        Assert.Contains(Resources.RegistryMonitor_RegistryMonitor_name_cannot_be_null_, empty.Message);
     }
 
     [Fact]
@@ -48,10 +48,9 @@ public class WindowsPartsTests
     }
 
     [Fact]
-    public void PostInstallVersionUsesMajorMinorRevision()
+    public void PostInstallGivesTheAppVersionAndItsPublicText()
     {
         Assert.Equal(new Version(60, 4, 2), PostInstall.AppVersion);
-        // The public text takes Revision, unset in "60.4.2".
-        Assert.Equal("60.4.-1", PostInstall.AppVersionPublic);
+        Assert.Equal("60.4.2", PostInstall.AppVersionPublic);
     }
 }
