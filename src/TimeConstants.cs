@@ -9,5 +9,6 @@ namespace ZenriVel.DotNetShared
         public const int SecondsOneHour = 60 * 60;
         public const int SecondsOneDay = 60 * 60 * 24;
         public const int SecondsOneWeek = 60 * 60 * 24 * 7;
+        public const int DaysPerWeek = 7;
     }
 }

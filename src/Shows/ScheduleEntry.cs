@@ -67,7 +67,7 @@ public class ScheduleEntry
     public ScheduleTimeType StartTimeType { get; }
     
     /// <summary>
-    /// If the <see cref="StartTimeType"/> is anything other then <see cref="ScheduleTimeType.Clock"/> this is the time offset 
+    /// If the <see cref="StartTimeType"/> is anything other then <see cref="ScheduleTimeType.TimeOfDay"/> this is the time offset 
     /// </summary>
     public TimeSpan StartTimeOffset { get; }
     
@@ -82,7 +82,7 @@ public class ScheduleEntry
     public ScheduleTimeType EndTimeType { get; }
     
     /// <summary>
-    /// If the <see cref="EndTimeType"/> is anything other then <see cref="ScheduleTimeType.Clock"/> this is the time offset 
+    /// If the <see cref="EndTimeType"/> is anything other then <see cref="ScheduleTimeType.TimeOfDay"/> this is the time offset 
     /// </summary>
     public TimeSpan EndTimeOffset { get; }
     
@@ -121,7 +121,7 @@ public class ScheduleEntry
         var start = refDate.ToDateTime(StartTime, DateTimeKind.Local);
         var nextDate = refDate.AddDays(1);
         
-        if (StartTimeType == ScheduleTimeType.Clock && EndTimeType == ScheduleTimeType.Clock)
+        if (StartTimeType == ScheduleTimeType.TimeOfDay && EndTimeType == ScheduleTimeType.TimeOfDay)
         {
             // A clock end earlier than the start means the run ends the next day, e.g. 22:00 to
             // 02:00 ends at 02:00 tomorrow. Equal times give a zero-length span.
@@ -239,10 +239,10 @@ public class ScheduleEntry
             return null;
         
         // A run crossing midnight is clipped to the end of its start day for the first comparison.
-        var entryEndTicks = entrySpan.SpansMidnight ? TimeSpan.TicksPerDay : entrySpan.EndTime.Ticks;
-        var otherEndTicks = otherSpan.SpansMidnight ? TimeSpan.TicksPerDay : otherSpan.EndTime.Ticks;
+        var entryEndTicks = entrySpan.SpansMidnight ? TimeSpan.TicksPerDay : entrySpan.EndTime.TimeOfDay.Ticks;
+        var otherEndTicks = otherSpan.SpansMidnight ? TimeSpan.TicksPerDay : otherSpan.EndTime.TimeOfDay.Ticks;
 
-        var overlapStartTicks = Math.Max(entrySpan.StartTime.Ticks, otherSpan.StartTime.Ticks);
+        var overlapStartTicks = Math.Max(entrySpan.StartTime.TimeOfDay.Ticks, otherSpan.StartTime.TimeOfDay.Ticks);
         var overlapEndTicks = Math.Min(entryEndTicks, otherEndTicks);
 
         // When one run crosses midnight and the other does not, their same-day times may miss each
@@ -251,13 +251,13 @@ public class ScheduleEntry
         {
             if (entrySpan.SpansMidnight && !otherSpan.SpansMidnight)
             {
-                overlapStartTicks = otherSpan.StartTime.Ticks;
-                overlapEndTicks = Math.Min(entrySpan.EndTime.Ticks, other.EndTime.Ticks);
+                overlapStartTicks = otherSpan.StartTime.TimeOfDay.Ticks;
+                overlapEndTicks = Math.Min(entrySpan.EndTime.TimeOfDay.Ticks, otherSpan.EndTime.TimeOfDay.Ticks);
             }
             else if (!entrySpan.SpansMidnight && otherSpan.SpansMidnight)
             {
-                overlapStartTicks = entrySpan.StartTime.Ticks;
-                overlapEndTicks = Math.Min(entrySpan.EndTime.Ticks, otherSpan.EndTime.Ticks);
+                overlapStartTicks = entrySpan.StartTime.TimeOfDay.Ticks;
+                overlapEndTicks = Math.Min(entrySpan.EndTime.TimeOfDay.Ticks, otherSpan.EndTime.TimeOfDay.Ticks);
             }
         }
 

@@ -98,19 +98,19 @@ namespace ZenriVel.DotNetShared.Shows {
 					if (end < dtReference) {
 						// The slot has already ended this week, so the next week's occurrence is
 						// used.
-						start += System.TimeSpan.FromDays(Constants.DAYS_PER_WEEK);
-						end += System.TimeSpan.FromDays(Constants.DAYS_PER_WEEK);
+						start += System.TimeSpan.FromDays(TimeConstants.DaysPerWeek);
+						end += System.TimeSpan.FromDays(TimeConstants.DaysPerWeek);
 					}
 				} else {
 					// then must be a week wrap, so end is after start by going
 					// through the week boundary
 					if (end < dtReference) {
-						end += System.TimeSpan.FromDays(Constants.DAYS_PER_WEEK);
+						end += System.TimeSpan.FromDays(TimeConstants.DaysPerWeek);
 					}
 					else {
 						// dtReference falls in this range; start is in past,
 						// assumed to be last week instance
-						start -= System.TimeSpan.FromDays(Constants.DAYS_PER_WEEK);
+						start -= System.TimeSpan.FromDays(TimeConstants.DaysPerWeek);
 					}
 				}
 

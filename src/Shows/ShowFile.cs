@@ -84,7 +84,7 @@ namespace ZenriVel.DotNetShared.Shows {
 			}
 
 			if (fields.Count < 8) {
-				fields.Add(Serialize.LongToText((long)ShowStartupType.FromPreviousState));
+				fields.Add(Serialize.LongToText((long)ShowStartupType.SHOW_STARTUP_TYPE_IMMEDIATE));
 			} // insert default startup type field
 
 			if (fields.Count < 9) {
@@ -100,7 +100,7 @@ namespace ZenriVel.DotNetShared.Shows {
 			}
 
 			if (fields.Count < 12) {
-				fields.Add(Serialize.LongToText((long)StopOption.StopImmediately));
+				fields.Add(Serialize.LongToText((long)StopOption.Immediately));
 			} // insert stop option field
 
 			ShowFile rc = new();

@@ -109,12 +109,12 @@ namespace ZenriVel.DotNetShared.Shows
         /// gets its weekly entries first, then its calendar entries, and entry order is the show's
         /// priority.
         /// </summary>
-        private static List<Show> LoadShows(Schedule weeklySchedule, YearSchedule yearlySchedule)
+        private static List<Internal.Show> LoadShows(Schedule weeklySchedule, YearSchedule yearlySchedule)
         {
             var showWeeklyEntriesLookup = GetAllWeeklyShows(weeklySchedule);
             var showCalendarEntriesLookup = GetAllYearlyShows(yearlySchedule);
 
-            var showList = new List<Show>();
+            var showList = new List<Internal.Show>();
 
             // Union removes duplicates, so a filename present in both lookups still produces a
             // single show.
@@ -122,7 +122,7 @@ namespace ZenriVel.DotNetShared.Shows
 
             foreach (var filename in showFilenames)
             {
-                var scheduleEntries = new List<ScheduleEntry>();
+                var scheduleEntries = new List<Internal.ScheduleEntry>();
 
                 if (showWeeklyEntriesLookup.TryGetValue(filename, out var list))
                 {
@@ -136,7 +136,7 @@ namespace ZenriVel.DotNetShared.Shows
 
                 // Each migrated show gets a fresh id and the current time, so two runs over the
                 // same files produce shows with different ids.
-                var show = new Show
+                var show = new Internal.Show
                 {
                     Id = Guid.NewGuid(),
                     IsActive = true,
@@ -212,7 +212,7 @@ namespace ZenriVel.DotNetShared.Shows
         /// <summary>
         /// Groups the weekly schedule entries by their matching start and end times, then groups the days of the week together
         /// </summary>
-        private static IEnumerable<ScheduleEntry> MapReduceWeeklyEntries(List<WeeklyScheduleEntry> showWeeklyEntries)
+        private static IEnumerable<Internal.ScheduleEntry> MapReduceWeeklyEntries(List<WeeklyScheduleEntry> showWeeklyEntries)
         {
             var showMergedWeeklyEntries = new List<WeeklyScheduleEntry>();
 
@@ -230,7 +230,7 @@ namespace ZenriVel.DotNetShared.Shows
 
             // Weekly entries carry no dates, so the resulting schedule entry applies on every date
             // and only the day flags restrict it.
-            return showMergedWeeklyEntries.Select(w => new ScheduleEntry
+            return showMergedWeeklyEntries.Select(w => new Internal.ScheduleEntry
             {
                 Id = Guid.NewGuid(),
 
@@ -252,7 +252,7 @@ namespace ZenriVel.DotNetShared.Shows
         /// <summary>
         /// Groups the calendar schedule entries by their matching start times, matching end times, and contiguous start dates
         /// </summary>
-        private static IEnumerable<ScheduleEntry> MapReduceCalendarEntries(List<CalendarScheduleEntry> showCalendarEntries)
+        private static IEnumerable<Internal.ScheduleEntry> MapReduceCalendarEntries(List<CalendarScheduleEntry> showCalendarEntries)
         {
             var showMergedCalendarEntries = new List<CalendarScheduleEntry>();
 
@@ -297,7 +297,7 @@ namespace ZenriVel.DotNetShared.Shows
                 }
             }
 
-            return showMergedCalendarEntries.Select(c => new ScheduleEntry
+            return showMergedCalendarEntries.Select(c => new Internal.ScheduleEntry
             {
                 Id = Guid.NewGuid(),
 

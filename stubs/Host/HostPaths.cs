@@ -47,8 +47,8 @@ public sealed class HostPaths : ILORPath
     public string CommonDataSamplesPath => throw new NotSupportedException();
     public string S4PixelEditorDirectory => throw new NotSupportedException();
     public string CommonDataDownloadsPath => throw new NotSupportedException();
-    public string WeeklyScheduleFilepath => throw new NotSupportedException();
-    public string CalenderScheduleFilepath => throw new NotSupportedException();
+    public string WeeklyScheduleFilepath => Path.Combine(root, "weekly schedule");
+    public string CalenderScheduleFilepath => Path.Combine(root, "calendar schedule");
     public string ShortenPathname(string pathname, int maxLength = 60) => throw new NotSupportedException();
     public string SequenceFileFilter(bool includeLegacy, bool includeS5) => throw new NotSupportedException();
     public string SupportedMediaFileFilter(bool onlyWavMp3, bool includeVideo) => throw new NotSupportedException();
