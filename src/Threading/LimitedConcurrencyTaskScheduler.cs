@@ -112,14 +112,16 @@ namespace ZenriVel.DotNetShared.Threading
 		protected override IEnumerable<Task> GetScheduledTasks() => this.tasks.ToArray();
 
 		/// <summary>
-		///  Attempts to execute the specified task on the calling thread.
+		///  Attempts to execute the specified task on the calling thread, when that is one of
+		///  this scheduler's threads, so a caller waiting on a task never adds one more running task.
 		/// </summary>
 		/// <param name="task">Task to execute</param>
 		/// <param name="taskWasPreviouslyQueued">
 		///  Whether the task has already been queued or not.
 		/// </param>
 		/// <returns>Whether the task was executed</returns>
-		protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => this.TryExecuteTask(task);
+		protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
+			=> this.threads.Contains(Thread.CurrentThread) && this.TryExecuteTask(task);
 
 		/// <summary>
 		/// Creates x number of new <see cref="Thread"/> instances, 

@@ -11,7 +11,9 @@ namespace ZenriVel.DotNetShared.Timecode
     public class SmpteDecoder
     {
         private static readonly string[] PeriodNames = Enum.GetNames(typeof(PeriodType));
-        private static readonly char[] PeriodCodes = PeriodNames.Select(n => n[0]).ToArray();
+        // The LTC sync word 0011111111111101 as periods: a 0 is "0", a 1 is "11".
+        private static readonly string SyncWord = "00" + new string('1', 24) + "011";
+        private static readonly char[] PeriodCodes = { '1', '0', '?' };
 
         private readonly List<PeriodData> _periodList;
         private LevelState _state;
@@ -177,22 +179,21 @@ namespace ZenriVel.DotNetShared.Timecode
             bool foundSyncWord;
             do
             {
-                var indexOfSyncWord = periodString.IndexOf("10111111111111101", StringComparison.InvariantCulture);
+                var indexOfSyncWord = periodString.IndexOf(SyncWord, StringComparison.InvariantCulture);
                 foundSyncWord = indexOfSyncWord >= 0;
 
                 if (foundSyncWord)
                 {
                     var workingString = periodString.Substring(0, indexOfSyncWord);
-                    var matchingIndex = indexOfSyncWord + "10111111111111101".Length;
+                    var matchingIndex = indexOfSyncWord + SyncWord.Length;
 
-                    // At least 64 periods must come before the word, because each bit below is
-                    // built from pairs of equal periods.
+                    // At least 64 periods must come before the word, because a 0 bit is one long
+                    // period and a 1 bit is a pair of short ones.
                     if (indexOfSyncWord >= 64 && !workingString.Contains('?'))
                     {
-                        // Collapses each doubled period into one bit. Only a result of exactly 64
-                        // bits is decoded.
+                        // Collapses each pair of short periods into one bit. Only a result of
+                        // exactly 64 bits is decoded.
                         var translatedString = workingString
-                                               .Replace("00", "0")
                                                .Replace("11", "1");
 
                         if (translatedString.Length == 64 && !translatedString.Contains('?'))
@@ -247,7 +248,7 @@ namespace ZenriVel.DotNetShared.Timecode
                 else
                 {
                     // trim the list here if needed to improve performance.
-                    var lastQuestionMark = periodString.LastIndexOf("105101", StringComparison.InvariantCulture);
+                    var lastQuestionMark = periodString.LastIndexOf("?", StringComparison.InvariantCulture);
                     if (lastQuestionMark >= 0)
                     {
                         // Drops periods through the first character of the last match, so the list
@@ -265,8 +266,8 @@ namespace ZenriVel.DotNetShared.Timecode
             {
                 PeriodType = periodType;
                 SampleCount = sampleCount;
-                // The code is the first letter of the enum name, so reordering or renaming
-                // PeriodType changes the characters that DecodeFrames matches.
+                // The code is indexed by PeriodType, so reordering PeriodType changes the
+                // characters that DecodeFrames matches.
                 PeriodCode = PeriodCodes[(int)periodType];
             }
 

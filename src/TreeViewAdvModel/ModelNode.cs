@@ -202,6 +202,8 @@ public class ModelNode
         public void Sort(Comparison<ModelNode> comparer)
         {
             list.Sort(comparer);
+            for (int i = 0; i < Count; ++i)
+                this[i].Index = i;
         }
 
         protected override void ClearItems()
