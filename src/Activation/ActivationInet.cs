@@ -34,6 +34,11 @@ public class ActivationInet
     }
 
     /// <summary>
+    /// Where the activation request is posted; a host may point it at another server.
+    /// </summary>
+    public string RegistrationUrl { get; set; } = "https://do.zenrivel.com/";
+
+    /// <summary>
     /// Has no effect unless a SendAsync call is in progress.
     /// </summary>
     public void Cancel()
@@ -58,7 +63,7 @@ public class ActivationInet
 
             var parameters = ActivationParameters(name, licenseKey, computerId, offline);
             using var content = new FormUrlEncodedContent(parameters);
-            using var request = new HttpRequestMessage(HttpMethod.Post, "https://do.zenrivel.com/")
+            using var request = new HttpRequestMessage(HttpMethod.Post, RegistrationUrl)
             {
                 Content = content
             };

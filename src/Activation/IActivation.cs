@@ -51,7 +51,20 @@ public enum EnumSuperStarFeatureLevel
     /// <summary>
     /// Shares its value with the 320 level, so it is another name for the top level.
     /// </summary>
-    SS_FEATURE_LEVEL_MAX = 90
+    SS_FEATURE_LEVEL_MAX = 90,
+    /// <summary>
+    /// Thresholds that raw levels are rounded down from, each the lowest value of its tier.
+    /// </summary>
+    SS_FEATURE_LEVEL_BASIC = SS_FEATURE_LEVEL_2_CCR,
+    SS_FEATURE_LEVEL_STANDARD_L = SS_FEATURE_LEVEL_4_CCR,
+    SS_FEATURE_LEVEL_STANDARD_2 = SS_FEATURE_LEVEL_8_CCR,
+    SS_FEATURE_LEVEL_STANDARD_3 = SS_FEATURE_LEVEL_16_CCR,
+    SS_FEATURE_LEVEL_ADVANCED_L = SS_FEATURE_LEVEL_24_CCR,
+    SS_FEATURE_LEVEL_ADVANCED_P1 = SS_FEATURE_LEVEL_40_CCR,
+    SS_FEATURE_LEVEL_ADVANCED_P2 = SS_FEATURE_LEVEL_60_CCR,
+    SS_FEATURE_LEVEL_ADVANCED = SS_FEATURE_LEVEL_80_CCR,
+    SS_FEATURE_LEVEL_PRO_L = SS_FEATURE_LEVEL_160_CCR,
+    SS_FEATURE_LEVEL_PRO_P1 = SS_FEATURE_LEVEL_320_CCR
 }
 
 // ReSharper disable once InconsistentNaming

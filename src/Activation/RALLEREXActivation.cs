@@ -63,6 +63,11 @@ public sealed class RALLEREXActivation : ILORActivation
 
     public int MaxTracks { get; private set; }
 
+    /// <summary>
+    /// The track limit, under the name the interface gives it.
+    /// </summary>
+    public int MaxGridViews => MaxTracks;
+
     public int MaxTimingGrids { get; private set; }
 
     public int MaxMotionEffectRows { get; private set; }
@@ -197,6 +202,8 @@ public sealed class RALLEREXActivation : ILORActivation
     {
         return key?.Replace("-", string.Empty).Trim() ?? string.Empty;
     }
+
+    string ILORActivation.NormalizeLicenseKey(string key) => NormalizeLicenseKey(key);
 
     public string CheckForPossibleUnactivatedUpgrade()
     {

@@ -18,7 +18,11 @@ namespace ZenriVel.DotNetShared.Online
     {
         private readonly Version appVersion;
         private readonly ILogger logger = Global.LogFactory.CreateLogger<ActivationInet>();
-        private const string RegistrationUrl = "https://registration.example/register.php";
+
+        /// <summary>
+        /// Where the registration is posted; a host may point it at another server.
+        /// </summary>
+        public string RegistrationUrl { get; set; } = "https://registration.example/register.php";
 
         public ActivationInet(Version appVersion)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 using ZenriVel.DotNetShared;
 
 
@@ -30,8 +31,8 @@ namespace ZenriVel.DotNetShared.Online {
             // Milliseconds of the clock, appended as a query value so each request URL differs.
             var currentSecond = System.DateTime.Now.Millisecond;
             var currentSecondText = currentSecond.ToString();
-            var fullUrl = OnlineClient.UrlCombine(RALLEREXRegistry.RALLEREXServer, "Hacks/preview.txt");
-            var offlinePath = OnlineClient.GetOfflinePath(fullUrl);
+            var fullUrl = OnlineClient.UrlCombine(Global.RALLEREXPath.RALLEREXServer, "Hacks/preview.txt");
+            var offlinePath = Global.RALLEREXPath.GetOfflinePath(fullUrl);
 
             // Cleared before the download, so a failure leaves the list empty rather than stale.
             _tags.Clear();
@@ -40,8 +41,8 @@ namespace ZenriVel.DotNetShared.Online {
                 throw new InvalidOperationException("Bad offline path: " + fullUrl);
             }
 
-            await OnlineClient.Instance.DownloadToDiskAsync(fullUrl + "?i=" +
-                                                            currentSecondText, offlinePath, 72);
+            await OnlineClient.Instance.DownloadToDiskAsync(Global.LogFactory.CreateLogger<PreviewTags>(), fullUrl + "?i=" +
+                                                            currentSecondText, offlinePath, cacheHours: 72);
 
             // Each line is trimmed; blank lines and lines over 99 characters are skipped, and at
             // most 9999 tags are kept.

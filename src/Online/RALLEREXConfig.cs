@@ -145,6 +145,7 @@ namespace ZenriVel.DotNetShared.Online
         /// <param name="fullPath">absolute path to where to put the file</param>
         public void SaveConfig(string fullPath)
         {
+            crypto ??= InitCrypto()!;
             if (crypto == null || cryptoInitError)
             {
                 throw new InvalidOperationException("unable to initialize encryption");

@@ -9,7 +9,7 @@ public sealed class HostPaths : ILORPath
     private readonly string root;
 
     /// <param name="root">The folder that holds every path id's folder.</param>
-    /// <param name="server">The URL that stands for the vendor's server.</param>
+    /// <param name="server">The URL that stands for the vendor's server, e.g. a <see cref="LocalServer"/>'s Url.</param>
     public HostPaths(string root, string server = "http://127.0.0.1/")
     {
         this.root = root;
@@ -55,7 +55,13 @@ public sealed class HostPaths : ILORPath
     public string ShowFileFilter() => throw new NotSupportedException();
     public string S4VisualizerDirectory => throw new NotSupportedException();
     public string DefaultUserDataDirectory => throw new NotSupportedException();
-    public string GetOfflinePath(string url) => throw new NotSupportedException();
+
+    /// <summary>
+    /// Where a download from the server is kept: the URL's path under the internal downloads folder.
+    /// </summary>
+    public string GetOfflinePath(string url)
+        => Path.Combine(GetDirectory(PathIds.RALLEREXInternal_Downloads), Uri.UnescapeDataString(new Uri(url).AbsolutePath).TrimStart('/'));
+
     public string CanonicalFilename(string relOrFullPath, PathIds pathId, string internalFolder, string fileExt) => throw new NotSupportedException();
     public string CanonizedAudioFilename(string mediaFilename, bool returnWav = true) => throw new NotSupportedException();
     public string GetPlaybackFilename(string sequenceFilename, bool isAnimation, Flags32 enhancedRallerexFlags, int previewRev, PlaybackDisposition disposition) => throw new NotSupportedException();
