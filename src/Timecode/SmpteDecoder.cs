@@ -10,7 +10,6 @@ namespace ZenriVel.DotNetShared.Timecode
     [Obfuscation(Exclude=false, Feature="preset(maximum)")]
     public class SmpteDecoder
     {
-        private static readonly string[] PeriodNames = Enum.GetNames(typeof(PeriodType));
         // The LTC sync word 0011111111111101 as periods: a 0 is "0", a 1 is "11".
         private static readonly string SyncWord = "00" + new string('1', 24) + "011";
         private static readonly char[] PeriodCodes = { '1', '0', '?' };
