@@ -220,6 +220,22 @@ public class NetworkPreferences
     /// </summary>
     public void FinishUpdate()
     {
+        // Only the first network using a port keeps it; later ones lose it.
+        for (int i = 0; i < RALLEREXNetworks.Length; i++)
+        {
+            var comPortId = RALLEREXNetworks[i].PortId;
+            if (comPortId != null && comPortId.PortNumber > 0)
+            {
+                for (int j = i + 1; j < RALLEREXNetworks.Length; j++)
+                {
+                    if (comPortId.Equals(RALLEREXNetworks[j].PortId))
+                    {
+                        RALLEREXNetworks[j].PortId = null; //kill duplicates
+                    }
+                }
+            }
+        }
+
         int rallerexCount = RALLEREXNetworks[0].IsDefined ? 1 : 0;
         // -1 means no RALLEREX network is defined; for DMX, 0 plays that role.
         int highestRallerex = RALLEREXNetworks[0].IsDefined ? 0 : -1;
@@ -247,22 +263,6 @@ public class NetworkPreferences
         }
         DefinedDmxNetworks = uniCount;
         MaxDefinedUniverse = highestUniverse;
-
-        // Only the first network using a port keeps it; later ones lose it.
-        for (int i = 0; i < RALLEREXNetworks.Length; i++)
-        {
-            var comPortId = RALLEREXNetworks[i].PortId;
-            if (comPortId != null && comPortId.PortNumber > 0)
-            {
-                for (int j = i + 1; j < RALLEREXNetworks.Length; j++)
-                {
-                    if (comPortId.Equals(RALLEREXNetworks[j].PortId))
-                    {
-                        RALLEREXNetworks[j].PortId = null; //kill duplicates
-                    }
-                }
-            }
-        }
 
         EnhancedRallerexFlags = new Flags32(RALLEREXNetworks.Select(n => n.Enhanced));
         logger.LogInformation("{method} RALLEREX cnt={RallerexCount}, DMX cnt={DmxCount}, enh={enhanced}", nameof(FinishUpdate), rallerexCount, uniCount, EnhancedRallerexFlags.Value.ToString("X4"));

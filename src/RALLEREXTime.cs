@@ -25,8 +25,8 @@ public static class RALLEREXTime
                                   "0.25  (a quarter second)\r\n" +
                                   "2  (two seconds)\r\n" +
                                   "2.37  (two point three seven seconds)\r\n" +
-                                  "15:02:37  (fifteen minutes, two point three seven seconds)\r\n" +
-                                  "4:15:02:37  (four hours, fifteen minutes, two point three seven seconds)";
+                                  "15:02.37  (fifteen minutes, two point three seven seconds)\r\n" +
+                                  "4:15:02.37  (four hours, fifteen minutes, two point three seven seconds)";
 
     public static bool IsValid(string testString)
     {

@@ -30,7 +30,7 @@ public class NetworkPreferencesTests
         prefs.FinishUpdate();
         prefs.ClearUpdateListeners();
 
-        Assert.Equal((3, 5, 1), (prefs.DefinedRallerexNetworks, prefs.MaxDefinedRallerexNetowrk, updated));
+        Assert.Equal((2, 5, 1), (prefs.DefinedRallerexNetworks, prefs.MaxDefinedRallerexNetowrk, updated));
         Assert.Equal(["COM 3", "(None)", "COM 7"], new[] { 0, 2, 5 }.Select(n => prefs.RALLEREXNetworks[n].PortString));
         Assert.Equal("500K", prefs.RALLEREXNetworks[0].SpeedString);
         Assert.Equal((1 << 2) | (1 << 5), prefs.EnhancedRallerexFlags.Value);

@@ -17,9 +17,14 @@ public class ScheduleRepositoryTests
 
     private static LocalFileScheduleRepository NewRepository(string file) => new(new Log(NullLogger.Instance), file);
 
+    private static ScheduleEntry Entry(string start, string end)
+        => new(Guid.NewGuid(), null, null, ScheduleTimeType.TimeOfDay, TimeSpan.Zero, TimeOnly.Parse(start), ScheduleTimeType.TimeOfDay, TimeSpan.Zero, TimeOnly.Parse(end), EveryDay);
+
+    private static ScheduledShow Show(Guid id, string name, bool active, params ScheduleEntry[] entries)
+        => new(new ShowInfo(id, name, Seq(name + ".lorshow")), active, new DateTime(2024, 6, 1), entries);
+
     private static ScheduledShow Show(Guid id, string name, bool active, string start, string end)
-        => new(new ShowInfo(id, name, Seq(name + ".lorshow")), active, new DateTime(2024, 6, 1),
-            [new ScheduleEntry(Guid.NewGuid(), null, null, ScheduleTimeType.TimeOfDay, TimeSpan.Zero, TimeOnly.Parse(start), ScheduleTimeType.TimeOfDay, TimeSpan.Zero, TimeOnly.Parse(end), EveryDay)]);
+        => Show(id, name, active, Entry(start, end));
 
     [Fact]
     public void AddUpdateAndRemoveRaiseEventsAndPersist()
@@ -62,12 +67,30 @@ public class ScheduleRepositoryTests
         Assert.Null(repository.CheckForScheduleConflicts(candidate, noLocation));
     }
 
+    [Theory]
+    [InlineData(DayOfWeek.Friday, 23, DayOfWeek.Saturday, 1, new[] { DayOfWeek.Friday })]
+    [InlineData(DayOfWeek.Saturday, 18, DayOfWeek.Monday, 20, new[] { DayOfWeek.Saturday, DayOfWeek.Sunday, DayOfWeek.Monday })]
+    public void OldWeeklyShowRunsFromItsStartDayToItsEndDay(DayOfWeek startDay, int startHour, DayOfWeek endDay, int endHour, DayOfWeek[] days)
+        => Assert.Equivalent(days, new WeeklyScheduleEntry(new WeekTime(startDay, startHour, 0, 0), new WeekTime(endDay, endHour, 30, 0)).DaysOfWeek, strict: true);
+
+    [Fact]
+    public void ConflictCheckComparesEveryPairOfTheNewShowsEntries()
+    {
+        var repository = NewRepository(Path.Combine(TestHost.NewFolder(), "schedule.json"));
+        var show = Show(Guid.NewGuid(), "New", true, Entry("06:00", "07:00"), Entry("18:00", "22:00"), Entry("21:00", "23:00"));
+
+        var conflict = repository.CheckForScheduleConflicts(show, new LatLon(null, null));
+
+        Assert.Equal((TimeSpan.FromHours(21), TimeSpan.FromHours(22)), (conflict!.StartTime, conflict.EndTime));
+    }
+
     [Fact]
     public void FirstRunMigratesTheOldWeeklyAndCalendarSchedules()
     {
         var weekly = new Schedule();
         foreach (var day in new[] { DayOfWeek.Monday, DayOfWeek.Wednesday })
             weekly.AddShowEvent(ShowEvent.CreateShowEvent(Seq("Weekly.lorshow"), new WeekTime(day, 18, 0, 0), new WeekTime(day, 22, 0, 0)));
+        weekly.AddShowEvent(ShowEvent.CreateShowEvent(Seq("Late.lorshow"), new WeekTime(DayOfWeek.Saturday, 23, 30, 0), new WeekTime(DayOfWeek.Sunday, 0, 30, 0)));
         var calendar = new YearSchedule();
         foreach (var day in new byte[] { 1, 2, 3, 6 })
             calendar.GetOrAddSchedule(new Date(2024, 12, day)).AddShowEvent(ShowEvent.CreateShowEvent(Seq("Xmas.lorshow"), new WeekTime(DayOfWeek.Sunday, 19, 0, 0), new WeekTime(DayOfWeek.Sunday, 21, 0, 0)));
@@ -77,8 +100,10 @@ public class ScheduleRepositoryTests
         {
             var shows = NewRepository(Path.Combine(TestHost.NewFolder(), "schedule.json")).GetScheduledShows().OrderBy(s => s.Show.Name).ToList();
 
-            Assert.Equal(["Weekly", "Xmas"], shows.Select(s => s.Show.Name));
+            Assert.Equal(["Late", "Weekly", "Xmas"], shows.Select(s => s.Show.Name));
             Assert.All(shows, s => Assert.True(s.IsActive));
+            Assert.Equal([DayOfWeek.Saturday], Assert.Single(shows[0].ScheduleEntries).DaysOfWeek);
+            shows.RemoveAt(0);
             Assert.Equal(Seq("Weekly.lorshow"), shows[0].Show.Filepath);
             var weeklyEntry = Assert.Single(shows[0].ScheduleEntries);
             Assert.Equal((TimeOnly.Parse("18:00"), TimeOnly.Parse("22:00"), DateOnly.MinValue), (weeklyEntry.StartTime, weeklyEntry.EndTime, weeklyEntry.StartDate));

@@ -70,6 +70,8 @@ public class ScheduleTests
         Assert.False(evening.Overlaps(new TimeRange(At(3, 22), At(3, 23)), true, false, true, false));
         Assert.True(evening.Overlaps(new TimeRange(At(3, 22), At(3, 23)), true, true, true, false));
         Assert.True(evening.Overlaps(new TimeRange(null, At(3, 19)), true, false, true, false));
+        var lateOn = new TimeRange(At(3, 22), null); // its start is exclusive below: it touches evening's inclusive end only
+        Assert.Equal((false, false), (evening.Overlaps(lateOn, true, true, false, true), lateOn.Overlaps(evening, false, true, true, true)));
 
         var open = new TimeRange(null, At(3, 22));
         var copy = TimeRange.Deserialize(open.Serialize());

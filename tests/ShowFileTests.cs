@@ -33,6 +33,31 @@ public class ShowFileTests
     }
 
     [Fact]
+    public void ShowWithAGroupWithoutTriggersRoundTrips()
+    {
+        var show = new ShowFile { StartupTrigger = Trigger.Default() };
+        show.InteractiveGroups.Add(new InteractiveGroup { Name = "Empty" });
+        var file = Path.Combine(TestHost.NewFolder(), "show.lorshow");
+
+        show.ToFile(file);
+
+        Assert.True(ShowFile.FromText(show.ToText()).HasSameContents(show));
+        Assert.Empty(ShowFile.FromFile(file).InteractiveGroups.Single().TriggeredSequences);
+    }
+
+    [Fact]
+    public void FreshPlaylistReadsBackTheTypeAndSubTypeWritten()
+    {
+        var musical = new Playlist();
+        musical.FromText(Playlist.CreateMusical(Playlist.MUSICAL_TYPE.MT_RANDOM).ToText());
+        var animation = new Playlist();
+        animation.FromText(Playlist.CreateAnimation(Playlist.ANIMATION_TYPE.AT_CONCURRENT).ToText());
+
+        Assert.Equal((Playlist.PLAYLIST_TYPE.PT_MUSICAL, Playlist.MUSICAL_TYPE.MT_RANDOM), (musical.PlaylistType, musical.MusicalType));
+        Assert.Equal((Playlist.PLAYLIST_TYPE.PT_ANIMATION, Playlist.ANIMATION_TYPE.AT_CONCURRENT), (animation.PlaylistType, animation.AnimationType));
+    }
+
+    [Fact]
     public void ShortOldTextLoadsWithDefaultsAndEnforcedPlaylistTypes()
     {
         // Six fields; Startup written as an animation and Main as a musical playlist.

@@ -40,6 +40,21 @@ public class TreeModelTests
     }
 
     [Fact]
+    public void CloneIsDetachedAndRaisesNoEventsOnTheLiveModel()
+    {
+        var model = new TreeModel();
+        model.Root.Nodes.Add(new ModelNode("a"));
+        Record(model);
+
+        var copy = model.Root.Nodes[0].Clone();
+        var rootCopy = model.Root.Clone();
+        rootCopy.Nodes[0].Text = "z";
+
+        Assert.Equal(-1, copy.Index);
+        Assert.Empty(events);
+    }
+
+    [Fact]
     public void ListModelRaisesInsertAndStructureEvents()
     {
         var model = new ListModel();

@@ -265,7 +265,8 @@ namespace ZenriVel.DotNetShared.Shows
 				Serialize.BooleanToText(this.Interruptible),
 				Serialize.BooleanToText(this.MusicalAllowed),
 				Serialize.StringToText(this.Name),
-				Serialize.ListToText(this.triggeredSequences.Select(trigSeq => trigSeq.ToText())),
+				this.triggeredSequences.Count > 0 ? Serialize.ListToText(this.triggeredSequences.Select(trigSeq => trigSeq.ToText())) :
+					string.Empty,
 				Serialize.BooleanToText(this.LightsOffAtEnd)
 			];
 			// The nested triggered-sequence list is a single element of this outer list.

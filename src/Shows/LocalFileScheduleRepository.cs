@@ -77,14 +77,16 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 			return null;
 		}
 		DateOnly currentDate = DateOnly.FromDateTime(DateTime.Now);
-		// Within the new show, only entry 0 is compared with each other entry. Pairs that do not
-		// include entry 0 are not checked.
-		for (int i = 1; i < newShow.ScheduleEntries.Count; i++)
+		// Within the new show, every pair of entries is compared.
+		for (int j = 0; j < newShow.ScheduleEntries.Count; j++)
 		{
-			ScheduleOverlap intraShowOverlap = newShow.ScheduleEntries[0].GetOverlap(newShow.ScheduleEntries[i], currentDate, geoLocation);
-			if (intraShowOverlap != null)
+			for (int i = j + 1; i < newShow.ScheduleEntries.Count; i++)
 			{
-				return new ScheduleConflict(newShow.Show, newShow.ScheduleEntries[0], newShow.Show, newShow.ScheduleEntries[i], intraShowOverlap);
+				ScheduleOverlap intraShowOverlap = newShow.ScheduleEntries[j].GetOverlap(newShow.ScheduleEntries[i], currentDate, geoLocation);
+				if (intraShowOverlap != null)
+				{
+					return new ScheduleConflict(newShow.Show, newShow.ScheduleEntries[j], newShow.Show, newShow.ScheduleEntries[i], intraShowOverlap);
+				}
 			}
 		}
 		// The stored copy of the same show is left out, so an edit is not compared with itself.

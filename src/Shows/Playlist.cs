@@ -210,13 +210,12 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 		{
 			throw new global::System.FormatException("Unexpected number of fields in serialized playlist: " + list.Count);
 		}
+		// PlaylistType is set before the sub-types, as a change of type resets them to defaults
+		// and the sub-type setters drop values that do not fit the type. Delay is read after the
+		// type so that it is accepted.
+		PlaylistType = (PLAYLIST_TYPE)Serialize.LongFromText(list[2]);
 		AnimationType = (ANIMATION_TYPE)Serialize.LongFromText(list[0]);
 		MusicalType = (MUSICAL_TYPE)Serialize.LongFromText(list[1]);
-		// PlaylistType is set after the sub-types, and a change of type resets them to defaults.
-		// On a new playlist, animation text keeps AnimationType, but musical text ends up as
-		// MT_SEQUENTIAL whatever list[1] said. Delay is read after the type so that it is
-		// accepted.
-		PlaylistType = (PLAYLIST_TYPE)Serialize.LongFromText(list[2]);
 		// Delay is stored as whole seconds. 2.7 s is written as 2, so fractions are lost on a
 		// round trip.
 		Delay = TimeSpan.FromSeconds((int)Serialize.LongFromText(list[3]));

@@ -342,7 +342,7 @@ namespace ZenriVel.DotNetShared.Shows {
 			}
 
 			if (!other.HasEnd) {
-				if (thisEndInclusive) {
+				if (thisEndInclusive && otherStartInclusive) {
 					return other.StartTime <= this.endTime;
 				}
 				return other.StartTime < this.endTime;

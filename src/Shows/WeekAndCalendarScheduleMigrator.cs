@@ -341,11 +341,13 @@ namespace ZenriVel.DotNetShared.Shows
             EndTime = new TimeSpan(endTime.Hour, endTime.Minute, endTime.Second);
             
             // Days between start and end are filled in, so Monday to Wednesday becomes Monday,
-            // Tuesday and Wednesday; if the end day index is lower than the start, Range throws on
-            // the negative count.
+            // Tuesday and Wednesday, and Saturday to Monday runs on past Saturday into Sunday. An end
+            // time of day before the start time already runs on into the next day, so the end day
+            // is not added then.
             int startIdx = (int)startTime.Day;
             int endIdx = (int)endTime.Day;
-            DaysOfWeek = Enumerable.Range(startIdx, endIdx - startIdx + 1).Cast<DayOfWeek>();
+            int count = (endIdx - startIdx + 7) % 7 + (EndTime < StartTime ? 0 : 1);
+            DaysOfWeek = Enumerable.Range(startIdx, count).Select(idx => (DayOfWeek)(idx % 7));
         }
 
         public WeeklyScheduleEntry(TimeSpan start, TimeSpan end, IEnumerable<DayOfWeek> daysOfWeek)

@@ -134,9 +134,11 @@ public class ModelNode
     public virtual ModelNode Clone()
     {
         // MemberwiseClone copies fields. Init then gives the clone its own empty child list and no
-        // parent, and the children are cloned below.
+        // parent, the clone is detached from the index and model, and the children are cloned below.
         ModelNode node = (ModelNode)MemberwiseClone();
         node.Init();
+        node.Index = -1;
+        node.Model = null;
         foreach (ModelNode child in Nodes)
         {
             ModelNode? clone = child.Clone();
