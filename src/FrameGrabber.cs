@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using ZenriVel.DotNetShared.OS.Interfaces;
 
 namespace ZenriVel.DotNetShared
 {
@@ -67,7 +66,7 @@ namespace ZenriVel.DotNetShared
         /// </summary>
         /// <param name="filename"></param>
         /// <returns></returns>
-        public IFrameGrabber CreateFrameGrabber(string filename)
+        public OS.Interfaces.IFrameGrabber CreateFrameGrabber(string filename)
         {
             if (string.IsNullOrEmpty(filename))
             {
@@ -80,7 +79,7 @@ namespace ZenriVel.DotNetShared
             {
                 // The registered type needs a public constructor taking the file name as its only
                 // argument, or CreateInstance throws.
-                if (Activator.CreateInstance(frameGrabberType, [filename]) is IFrameGrabber frameGrabber)
+                if (Activator.CreateInstance(frameGrabberType, [filename]) is OS.Interfaces.IFrameGrabber frameGrabber)
                 {
                     return frameGrabber;
                 }
@@ -99,14 +98,14 @@ namespace ZenriVel.DotNetShared
         public bool TestFile(string filename, CancellationToken token)
         {
             bool toReturn;
-            IFrameGrabber frameGrabber = null;
+            OS.Interfaces.IFrameGrabber frameGrabber = null;
 
             // Any exception, including cancellation through the token, is reported as false rather
             // than thrown.
             try
             {
                 frameGrabber = this.CreateFrameGrabber(filename);
-                frameGrabber.Open(token);
+                frameGrabber.Open(TimeSpan.Zero, token);
                 toReturn = frameGrabber.GetFrameAt(0) != null;
 
             }

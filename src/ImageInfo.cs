@@ -58,14 +58,15 @@ namespace ZenriVel.DotNetShared
                         frameClock = frameClock.Add(TimeSpan.FromMilliseconds(milliseconds));
 
                         o.FrameIndex = i;
-                        // PriorFrame lets the codec draw each frame on top of the previous one;
-                        // for frame 0 it is -1, meaning no prior frame.
-                        o.PriorFrame = i - 1;
+                        // PriorFrame lets the codec draw each frame on top of the previous one
+                        // when the bitmap holds it, after a Keep frame; otherwise it is -1, and the
+                        // codec first decodes the frames this one needs itself.
+                        o.PriorFrame = i > 0 && gifFrames[i - 1].DisposalMethod == SKCodecAnimationDisposalMethod.Keep ? i - 1 : -1;
                         codec.GetPixels(lastBitmap.Info, lastBitmap.GetPixels(), o);
                         toReturn.imageList.Add(new ImageWithDelay(lastBitmap, frameClock));
                         // A Keep disposal starts the next frame from a copy of this one, so the
-                        // stored bitmap is not overwritten; otherwise decoding starts on a blank
-                        // bitmap.
+                        // stored bitmap is not overwritten; otherwise the next frame is decoded
+                        // onto a new bitmap, with no prior frame.
                         lastBitmap = gifFrame.DisposalMethod == SKCodecAnimationDisposalMethod.Keep ? lastBitmap.Copy() : new SKBitmap(new SKImageInfo(codec.Info.Width, codec.Info.Height));
                     }
                     // Disposes only the spare bitmap made for the frame after the last one; the

@@ -58,7 +58,7 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
         {
             var win32Os = new ManagementObjectSearcher("Select * from Win32_Processor");
             var os = win32Os.Get().Cast<ManagementObject>().First();
-            Win32Arch = (string)os["AddressWidth"];
+            Win32Arch = Convert.ToString(os["AddressWidth"]);
         }
         catch (Exception)
         {

@@ -5,13 +5,13 @@ namespace ZenriVel.DotNetShared.Tests;
 public class FrameGrabberTests
 {
     /// <summary>Stands for a host's movie plug-in: files named "bad..." fail to open.</summary>
-    public sealed class XyzGrabber(string filename) : IFrameGrabber
+    public sealed class XyzGrabber(string filename) : OS.Interfaces.IFrameGrabber
     {
         public string Filename { get; } = filename;
         public int Width => 1;
         public int Height => 1;
         public long Duration => 0;
-        public void Open(CancellationToken token)
+        public void Open(TimeSpan timeout, CancellationToken token)
         {
             if (Path.GetFileName(Filename).StartsWith("bad")) throw new IOException("cannot open");
         }

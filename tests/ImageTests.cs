@@ -32,6 +32,29 @@ public class ImageTests
         return bytes.ToArray();
     }
 
+    /// <summary>
+    /// A 4x4 GIF with one frame per entry: its disposal (1 keep, 2 restore background, 3 restore
+    /// previous), rectangle and colour index (1 red, 2 green, 3 blue; 0 is transparent).
+    /// </summary>
+    private static byte[] Gif(params (byte Disposal, byte X, byte Y, byte Width, byte Height, int Colour)[] frames)
+    {
+        var bytes = new List<byte>("GIF89a"u8.ToArray()) { 4, 0, 4, 0, 0x81, 0, 0, 0, 0, 0, 255, 0, 0, 0, 255, 0, 0, 0, 255 };
+        foreach (var (disposal, x, y, width, height, colour) in frames)
+        {
+            bytes.AddRange([0x21, 0xF9, 4, (byte)(disposal << 2 | 1), 10, 0, 0, 0]); // graphic control: disposal, transparent 0
+            bytes.AddRange([0x2C, x, 0, y, 0, width, 0, height, 0, 0]);
+            // LZW data in 3-bit codes: a clear code (4) before every two pixels keeps the code size,
+            // then the end code (5).
+            var codes = Enumerable.Range(0, width * height).SelectMany(p => p % 2 == 0 ? new[] { 4, colour } : [colour]).Append(5).ToArray();
+            var data = new byte[(codes.Length * 3 + 7) / 8];
+            for (int bit = 0; bit < codes.Length * 3; bit++)
+                data[bit / 8] |= (byte)((codes[bit / 3] >> (bit % 3) & 1) << (bit % 8));
+            bytes.AddRange([2, (byte)data.Length, .. data, 0]);
+        }
+        bytes.Add(0x3B);
+        return bytes.ToArray();
+    }
+
     [Fact]
     public void LoadFileGivesPngWithItsSize()
     {
@@ -58,6 +81,23 @@ public class ImageTests
 
         Assert.Equal([100, 150, 250], image.ImageList.Select(f => f.FinishTime.TotalMilliseconds));
         Assert.Equal(TimeSpan.FromMilliseconds(250), image.TotalTime);
+    }
+
+    [Fact]
+    public void GifFramesEqualEachFrameDecodedAloneAfterEveryDisposal()
+    {
+        var gif = Gif((1, 0, 0, 4, 4, 1), (2, 0, 0, 2, 2, 2), (3, 2, 2, 2, 2, 3), (1, 3, 0, 1, 1, 2));
+
+        using var image = ImageInfo.LoadBytes(gif, CancellationToken.None);
+
+        using var codec = SKCodec.Create(new MemoryStream(gif));
+        Assert.Equal(4, image.FrameCount);
+        for (int i = 0; i < image.FrameCount; i++)
+        {
+            using var alone = new SKBitmap(codec.Info);
+            codec.GetPixels(alone.Info, alone.GetPixels(), new SKCodecOptions(i, -1));
+            Assert.Equal(alone.Pixels, image.ImageList[i].Bitmap.Pixels);
+        }
     }
 
     [Fact]

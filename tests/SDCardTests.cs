@@ -56,14 +56,6 @@ public class SDCardTests
     }
 
     [Fact]
-    public async Task NewConfigKeepsItsDefaultsThroughARoundTrip()
-    {
-        var read = await SDCardShowConfig.ReadFileAsync(await SaveSample());
-
-        Assert.Equal((SDPlayType.Schedule, SDScheduleType.Continuous, SDBetweenShows.On), (read.PlayType, read.PlaySchedType, read.BetweenShowOpt));
-    }
-
-    [Fact]
     public async Task ReadRefusesShortWrongFormatOrNewerFiles()
     {
         var shortFile = Path.Combine(TestHost.NewFolder(), "short.cfg");

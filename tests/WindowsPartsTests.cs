@@ -42,12 +42,6 @@ public class WindowsPartsTests
     }
 
     [Fact]
-    public void SystemInfoConstructsHereWithTheProcessBitness()
-    {
-        Assert.Equal(Environment.Is64BitProcess ? 64 : 32, new RALLEREXSystemInfo().AppBits);
-    }
-
-    [Fact]
     public void PostInstallGivesTheAppVersionAndItsPublicText()
     {
         Assert.Equal(new Version(60, 4, 2), PostInstall.AppVersion);

@@ -220,7 +220,7 @@ namespace ZenriVel.DotNetShared.Activation
             {
                 // An absent serial is stored as an empty string, so the item still counts as
                 // recorded rather than cleared.
-                string id = GetWmic("bios get serialnumber", "SerialNumber");
+                string id = GetWmic("BIOS", "SerialNumber");
                 BIOS.Store(id ?? string.Empty);
             }
             catch (Exception)
@@ -231,7 +231,7 @@ namespace ZenriVel.DotNetShared.Activation
 
         private void RecordCdRomInformation()
         {
-            CopyFromWmic(nameof(CD), CD);
+            CopyFromWmic("CDROMDrive", CD);
         }
 
         /// <summary>
@@ -342,7 +342,7 @@ namespace ZenriVel.DotNetShared.Activation
         /// </summary>
         private void RecordIdeInformation()
         {
-            CopyFromWmic("IDE", IDE);
+            CopyFromWmic("IDEController", IDE);
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace ZenriVel.DotNetShared.Activation
         /// </summary>
         private void RecordScsiInformation()
         {
-            CopyFromWmic(nameof(SCSI), SCSI);
+            CopyFromWmic("SCSIController", SCSI);
         }
 
         /// <summary>
@@ -452,7 +452,7 @@ namespace ZenriVel.DotNetShared.Activation
         /// </summary>
         private void RecordSoundInformation()
         {
-            CopyFromWmic("SoundDevices", Sound);
+            CopyFromWmic("SoundDevice", Sound);
         }
 
         private void CopyFromWmic(string topic, ComputerIdItem visit)
