@@ -343,10 +343,10 @@ namespace ZenriVel.DotNetShared.Shows
             // Days between start and end are filled in, so Monday to Wednesday becomes Monday,
             // Tuesday and Wednesday, and Saturday to Monday runs on past Saturday into Sunday. An end
             // time of day before the start time already runs on into the next day, so the end day
-            // is not added then.
+            // is not added then; on the start day itself, such a show goes round the whole week.
             int startIdx = (int)startTime.Day;
             int endIdx = (int)endTime.Day;
-            int count = (endIdx - startIdx + 7) % 7 + (EndTime < StartTime ? 0 : 1);
+            int count = EndTime < StartTime ? (endIdx - startIdx + 6) % 7 + 1 : (endIdx - startIdx + 7) % 7 + 1;
             DaysOfWeek = Enumerable.Range(startIdx, count).Select(idx => (DayOfWeek)(idx % 7));
         }
 
