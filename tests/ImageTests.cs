@@ -18,30 +18,20 @@ public class ImageTests
         return path;
     }
 
-    /// <summary>A 1x1 GIF with one frame per delay (in hundredths of a second).</summary>
-    private static byte[] Gif(params byte[] delays)
-    {
-        var bytes = new List<byte>("GIF89a"u8.ToArray()) { 1, 0, 1, 0, 0x80, 0, 0, 0, 0, 0, 255, 255, 255 };
-        foreach (var delay in delays)
-        {
-            bytes.AddRange([0x21, 0xF9, 4, 0, delay, 0, 0, 0]);           // graphic control: delay
-            bytes.AddRange([0x2C, 0, 0, 0, 0, 1, 0, 1, 0, 0]);           // image descriptor 1x1
-            bytes.AddRange([2, 2, 0x44, 0x01, 0]);                       // LZW data: one pixel
-        }
-        bytes.Add(0x3B);
-        return bytes.ToArray();
-    }
+    /// <summary>A GIF with one 1x1 red frame per delay (in hundredths of a second).</summary>
+    private static byte[] Gif(params byte[] delays) => Gif([.. delays.Select(delay => (delay, (byte)1, (byte)0, (byte)0, (byte)1, (byte)1, 1))]);
 
     /// <summary>
-    /// A 4x4 GIF with one frame per entry: its disposal (1 keep, 2 restore background, 3 restore
-    /// previous), rectangle and colour index (1 red, 2 green, 3 blue; 0 is transparent).
+    /// A 4x4 GIF with one frame per entry: its delay (in hundredths of a second), disposal (1 keep,
+    /// 2 restore background, 3 restore previous), rectangle and colour index (1 red, 2 green,
+    /// 3 blue; 0 is transparent).
     /// </summary>
-    private static byte[] Gif(params (byte Disposal, byte X, byte Y, byte Width, byte Height, int Colour)[] frames)
+    private static byte[] Gif(params (byte Delay, byte Disposal, byte X, byte Y, byte Width, byte Height, int Colour)[] frames)
     {
         var bytes = new List<byte>("GIF89a"u8.ToArray()) { 4, 0, 4, 0, 0x81, 0, 0, 0, 0, 0, 255, 0, 0, 0, 255, 0, 0, 0, 255 };
-        foreach (var (disposal, x, y, width, height, colour) in frames)
+        foreach (var (delay, disposal, x, y, width, height, colour) in frames)
         {
-            bytes.AddRange([0x21, 0xF9, 4, (byte)(disposal << 2 | 1), 10, 0, 0, 0]); // graphic control: disposal, transparent 0
+            bytes.AddRange([0x21, 0xF9, 4, (byte)(disposal << 2 | 1), delay, 0, 0, 0]); // graphic control: disposal, delay, transparent 0
             bytes.AddRange([0x2C, x, 0, y, 0, width, 0, height, 0, 0]);
             // LZW data in 3-bit codes: a clear code (4) before every two pixels keeps the code size,
             // then the end code (5).
@@ -86,7 +76,7 @@ public class ImageTests
     [Fact]
     public void GifFramesEqualEachFrameDecodedAloneAfterEveryDisposal()
     {
-        var gif = Gif((1, 0, 0, 4, 4, 1), (2, 0, 0, 2, 2, 2), (3, 2, 2, 2, 2, 3), (1, 3, 0, 1, 1, 2));
+        var gif = Gif((10, 1, 0, 0, 4, 4, 1), (10, 2, 0, 0, 2, 2, 2), (10, 3, 2, 2, 2, 2, 3), (10, 1, 3, 0, 1, 1, 2));
 
         using var image = ImageInfo.LoadBytes(gif, CancellationToken.None);
 

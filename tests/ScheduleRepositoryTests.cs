@@ -103,14 +103,13 @@ public class ScheduleRepositoryTests
             Assert.Equal(["Late", "Weekly", "Xmas"], shows.Select(s => s.Show.Name));
             Assert.All(shows, s => Assert.True(s.IsActive));
             Assert.Equal([DayOfWeek.Saturday], Assert.Single(shows[0].ScheduleEntries).DaysOfWeek);
-            shows.RemoveAt(0);
-            Assert.Equal(Seq("Weekly.lorshow"), shows[0].Show.Filepath);
-            var weeklyEntry = Assert.Single(shows[0].ScheduleEntries);
+            Assert.Equal(Seq("Weekly.lorshow"), shows[1].Show.Filepath);
+            var weeklyEntry = Assert.Single(shows[1].ScheduleEntries);
             Assert.Equal((TimeOnly.Parse("18:00"), TimeOnly.Parse("22:00"), DateOnly.MinValue), (weeklyEntry.StartTime, weeklyEntry.EndTime, weeklyEntry.StartDate));
             Assert.Equal([DayOfWeek.Monday, DayOfWeek.Wednesday], weeklyEntry.DaysOfWeek.Order());
             Assert.Equal([(new DateOnly(2024, 12, 1), new DateOnly(2024, 12, 3)), (new DateOnly(2024, 12, 6), new DateOnly(2024, 12, 6))],
-                shows[1].ScheduleEntries.Select(e => (e.StartDate, e.EndDate)).Order());
-            Assert.All(shows[1].ScheduleEntries, e => Assert.Equal((TimeOnly.Parse("19:00"), 7), (e.StartTime, e.DaysOfWeek.Count)));
+                shows[2].ScheduleEntries.Select(e => (e.StartDate, e.EndDate)).Order());
+            Assert.All(shows[2].ScheduleEntries, e => Assert.Equal((TimeOnly.Parse("19:00"), 7), (e.StartTime, e.DaysOfWeek.Count)));
         }
         finally
         {

@@ -346,7 +346,7 @@ namespace ZenriVel.DotNetShared.Shows
             // is not added then; on the start day itself, such a show goes round the whole week.
             int startIdx = (int)startTime.Day;
             int endIdx = (int)endTime.Day;
-            int count = EndTime < StartTime ? (endIdx - startIdx + 6) % 7 + 1 : (endIdx - startIdx + 7) % 7 + 1;
+            int count = (endIdx - startIdx + (EndTime < StartTime ? 6 : 7)) % 7 + 1;
             DaysOfWeek = Enumerable.Range(startIdx, count).Select(idx => (DayOfWeek)(idx % 7));
         }
 
