@@ -32,7 +32,7 @@ public static class ScheduledShowExtensions {
           DateTime referenceEnd = ScheduledShowExtensions.GetReferenceEnd(entry, reference);
           if (referenceEnd < reference)
             continue;
-          yield return new ScheduledShowTimeEntry(show, entry, reference, referenceStart, referenceEnd);
+          yield return new ScheduledShowTimeEntry(show, entry, referenceStart, referenceEnd);
         }
       }
     }
@@ -46,7 +46,7 @@ public static class ScheduledShowExtensions {
       {
         DateTime referenceStart = ScheduledShowExtensions.GetReferenceStart(entry, reference);
         DateTime referenceEnd = ScheduledShowExtensions.GetReferenceEnd(entry, reference);
-        yield return new ScheduledShowTimeEntry(scheduledShow, entry, reference, referenceStart, referenceEnd);
+        yield return new ScheduledShowTimeEntry(scheduledShow, entry, referenceStart, referenceEnd);
       }
     }
 
@@ -68,7 +68,7 @@ public static class ScheduledShowExtensions {
           // computed end day filter entries.
           if (referenceEnd.Date < reference.Date)
             continue;
-          yield return new ScheduledShowTimeEntry(show, entry, reference, referenceStart, referenceEnd);
+          yield return new ScheduledShowTimeEntry(show, entry, referenceStart, referenceEnd);
         }
       }
     }
@@ -143,12 +143,15 @@ public static class ScheduledShowExtensions {
       if (entry.ScheduleEntry.HasDates() && other.ScheduleEntry.HasDates())
       {
         startDate = entry.ScheduleEntry.StartDate;
-        // Only this entry's start or end falling inside the other's range is tested, so a range
-        // that fully contains this one is not caught here.
+        // The ranges overlap when this entry's start or end falls inside the other's range, or the
+        // other's start falls inside this one, which catches a range that fully contains the other.
         if (startDate.GetValueOrDefault(DateOnly.MinValue).Between(other.ScheduleEntry.StartDate, other.ScheduleEntry.EndDate))
           return ScheduledShowExtensions.GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
         startDate = entry.ScheduleEntry.EndDate;
         if (startDate.GetValueOrDefault(DateOnly.MaxValue).Between(other.ScheduleEntry.StartDate, other.ScheduleEntry.EndDate))
+          return ScheduledShowExtensions.GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
+        startDate = other.ScheduleEntry.StartDate;
+        if (startDate.GetValueOrDefault(DateOnly.MinValue).Between(entry.ScheduleEntry.StartDate, entry.ScheduleEntry.EndDate))
           return ScheduledShowExtensions.GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
       }
       else if (!entry.ScheduleEntry.HasDates() && !other.ScheduleEntry.HasDates() && entry.ScheduleEntry.DaysOfWeek.Where<DayOfWeek>((Func<DayOfWeek, bool>) (d => other.ScheduleEntry.DaysOfWeek.Contains(d))).Any<DayOfWeek>())
@@ -159,8 +162,8 @@ public static class ScheduledShowExtensions {
     private static bool Between(this TimeOnly a, TimeOnly b, TimeOnly c)
     {
       // Strictly between: touching bounds such as one show ending at 20:00 and the next starting
-      // at 20:00 do not count.
-      return b < a && a < c;
+      // at 20:00 do not count. A range whose start is later than its end runs past midnight.
+      return b <= c ? b < a && a < c : b < a || a < c;
     }
 
     private static bool Between(

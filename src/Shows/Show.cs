@@ -87,15 +87,15 @@ public class Show : IShow
     }
 
     /// <summary>
-    /// Text with fewer than ten parts is padded with defaults, so shorter saved shows still load
-    /// and every index below exists.
+    /// Text with five to nine parts is padded with defaults, so shorter saved shows still load;
+    /// fewer than five parts still fail on the index reads, as the playlists need their parts.
     /// </summary>
     public static Show FromText(string text)
     {
         var parts = Serialize.ListFromText(text);
         if (parts.Count < 6)
         {
-            parts.Add(Trigger.Default.ToText());
+            parts.Add("(2,0,1,0,,)"); // an empty background playlist
         }
 
         if (parts.Count < 7)
