@@ -26,8 +26,7 @@ public class NetworkPrefDMX
         Port = port;
         AdjustArtNetUniv = adjustArtNetUniv;
         Comment = comment;
-        // Only Update and CopyFrom recompute IsDefined; Clone leaves it false until one of them
-        // runs.
+        // Update and CopyFrom recompute IsDefined; Clone copies it.
         UpdateIsDefined();
     }
 
@@ -136,7 +135,8 @@ public class NetworkPrefDMX
                    Adapter = Adapter,
                    AdapterProtocol = AdapterProtocol,
                    AdjustArtNetUniv = AdjustArtNetUniv,
-                   Comment = Comment
+                   Comment = Comment,
+                   IsDefined = IsDefined
                };
     }
 
@@ -158,7 +158,8 @@ public class NetworkPrefDMX
                    Adapter = Adapter,
                    AdapterProtocol = AdapterProtocol,
                    AdjustArtNetUniv = AdjustArtNetUniv,
-                   Comment = Comment
+                   Comment = Comment,
+                   IsDefined = IsDefined
                };
     }
 

@@ -125,7 +125,7 @@ public class NetworkPreferences
         return speedCode switch
         {
             RALLEREXNetworkSpeed.RALLEREX_NET_SPEED_19_2 => 19200,
-            RALLEREXNetworkSpeed.RALLEREX_NET_SPEED_57_6 => 56000,
+            RALLEREXNetworkSpeed.RALLEREX_NET_SPEED_57_6 => 57600,
             RALLEREXNetworkSpeed.RALLEREX_NET_SPEED_115_4 => 115200,
             RALLEREXNetworkSpeed.RALLEREX_NET_SPEED_500 => 500000,
             RALLEREXNetworkSpeed.RALLEREX_NET_SPEED_750 => 750000,

@@ -34,7 +34,7 @@ namespace ZenriVel.DotNetShared
                 // sb always ends with the space that will separate it from word, so this is the
                 // length the line would have. With a maximum of 5, "ab " + "cd" is 5 and stays on
                 // one line.
-                if ((sb + word).Length > maxCharLength)
+                if ((sb + word).Length > maxCharLength && sb.Trim().Length > 0)
                 {
                     result.Add(sb.Trim());
                     sb = String.Empty;
@@ -562,12 +562,15 @@ namespace ZenriVel.DotNetShared
             var sb = new System.Text.StringBuilder();
             // Chunks of 30000 chars are escaped one at a time: 65000 chars give loops = 2 and
             // chunks of 30000, 30000 and 5000. A length that is an exact multiple of 30000 leaves
-            // an empty last chunk, which adds nothing.
+            // an empty last chunk, which adds nothing. A surrogate pair is not split: a chunk
+            // ending in its first half carries that half over to the next chunk.
             var loops = str.Length / 30000;
+            var carry = string.Empty;
             for (var i = 0; i <= loops; i++)
             {
-                string subStr = (i < loops ? str.Substring(30000 * i, 30000) : str.Substring(30000 * i, str.Length - 30000 * i));
-                sb.Append(Uri.EscapeDataString(subStr));
+                string subStr = carry + (i < loops ? str.Substring(30000 * i, 30000) : str.Substring(30000 * i, str.Length - 30000 * i));
+                carry = i < loops && char.IsHighSurrogate(subStr[^1]) ? subStr[^1..] : string.Empty;
+                sb.Append(Uri.EscapeDataString(subStr[..^carry.Length]));
             }
             return sb.ToString();
         }
@@ -579,7 +582,9 @@ namespace ZenriVel.DotNetShared
             var sb = new System.Text.StringBuilder();
             // Reads up to 30000 chars at a time. When a full chunk has a '%' among its last four
             // chars, the chunk is cut just before it, so a %XX escape is not split across two
-            // chunks.
+            // chunks; the cut then backs up over the escapes of a multi-byte UTF-8 character's
+            // trailing bytes (0x80-0xBF) and its lead byte (0xC0 and up), so the character is not
+            // split either.
             while (encodedString.Length > loc)
             {
                 // Assumption: decode will never add characters, so if we got equal lengths either back to back or captured on a boundary we are good.
@@ -588,7 +593,17 @@ namespace ZenriVel.DotNetShared
                 
                 // if the decoded string OR the substring length is > than the 30K (perhaps there is an endcoded character that would make the drecoded string longer?) then back up the cut.
                 var decodePoint = (subStr.Length == 30000) ? subStr.IndexOf("%", subStr.Length - 4, StringComparison.InvariantCulture) : -1;
-                // decodePoint is at least 29996 whenever found, so every pass still moves loc
+                for (var n = 0; n < 4 && subStr.Length == 30000; n++)
+                {
+                    var at = (decodePoint > -1 ? decodePoint : subStr.Length) - 3;
+                    var b = Uri.IsHexEncoding(subStr, at) ? Uri.HexUnescape(subStr, ref at) : '\0';
+                    if (b < 0x80)
+                        break;
+                    decodePoint = at - 3;
+                    if (b >= 0xC0)
+                        break;
+                }
+                // decodePoint is at least 29984 whenever found, so every pass still moves loc
                 // forward and the loop ends.
                 if (decodePoint > -1)
                     subStr = (encodedString.Substring(loc).Length <= decodePoint) ? encodedString.Substring(loc) : encodedString.Substring(loc, decodePoint);

@@ -67,6 +67,23 @@ public class NetworkPreferencesTests
         Assert.Equal(0, prefs.DefinedDmxNetworks);
     }
 
+    [Fact]
+    public void ClonesOfADefinedDmxOutputStayDefined()
+    {
+        var info = new NetworkPrefDMX(4);
+        info.Update(DmxTransport.adapter, "COM5", DmxAdapterProtocol.DMXUP_ENTTEC_DMX_USB_PRO, DmxIPAddressType.SPECIFY,
+            string.Empty, 0, false, "c");
+
+        Assert.True(info.Clone().IsDefined);
+        Assert.True(info.Clone(5).IsDefined);
+    }
+
+    [Fact]
+    public void BaudRateOf57KSpeedIs57600()
+    {
+        Assert.Equal(57600, NetworkPreferences.GetBaudRate(RALLEREXNetworkSpeed.RALLEREX_NET_SPEED_57_6));
+    }
+
     [Theory]
     [InlineData(0, "Regular")]
     [InlineData(3, "Aux C")]

@@ -49,4 +49,14 @@ public class TextUtilsTests
         Assert.Equal("outer" + Environment.NewLine + "a" + Environment.NewLine + "b",
             TextUtils.GetExceptionMessage("outer", new Exception("a", new Exception("b"))));
     }
+
+    [Theory]
+    [InlineData(29994, "✓")]  // its escapes %E2%9C%93 straddle the first 30000-char decode chunk
+    [InlineData(29999, "😀")] // its surrogate pair straddles the first 30000-char encode chunk
+    public void MultiByteCharacterAtAChunkBoundaryRoundTrips(int before, string character)
+    {
+        var text = new string('a', before) + character + "b";
+
+        Assert.Equal(text, TextUtils.DecodeString(TextUtils.EncodeString(text)));
+    }
 }
