@@ -57,8 +57,9 @@ namespace ZenriVel.DotNetShared
             // other types use the network alone.
             var deviceModifier = DeviceType == RALLEREXDeviceType.RALLEREX ? ((NetworkNumber << 8) | UnitNumber) : NetworkNumber;
             // Circuits above 1023 or networks beyond the shifted width overlap other fields, so
-            // distinct channels may share a hash; Equals still separates them.
-            hashCode = (((int)DeviceType << 14) ^ deviceModifier) << 10 ^ Circuit;
+            // distinct channels may share a hash; Equals still separates them. Other types hash
+            // by type alone, as Equals compares nothing else for them.
+            hashCode = DeviceType is RALLEREXDeviceType.RALLEREX or RALLEREXDeviceType.DMX ? (((int)DeviceType << 14) ^ deviceModifier) << 10 ^ Circuit : (int)DeviceType << 24;
         }
 
         public ChannelSettings(ChannelStruct channel)
@@ -70,7 +71,7 @@ namespace ZenriVel.DotNetShared
             // Must stay identical to the hash in the other constructor so both build equal hashes
             // for equal channels.
             var deviceModifier = DeviceType == RALLEREXDeviceType.RALLEREX ? ((NetworkNumber << 8) | UnitNumber) : NetworkNumber;
-            hashCode = (((int)DeviceType << 14) ^ deviceModifier) << 10 ^ Circuit;
+            hashCode = DeviceType is RALLEREXDeviceType.RALLEREX or RALLEREXDeviceType.DMX ? (((int)DeviceType << 14) ^ deviceModifier) << 10 ^ Circuit : (int)DeviceType << 24;
         }
 
         public RALLEREXDeviceType DeviceType { get; }

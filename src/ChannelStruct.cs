@@ -101,14 +101,14 @@ namespace ZenriVel.DotNetShared
         }
 
         /// <summary>
-        /// The hash ignores unit only for DMX while Equals ignores everything but the type for
-        /// other kinds, so equal non-RALLEREX/DMX values may hash differently.
+        /// The hash takes the fields Equals compares: unit only for RALLEREX, and the type alone
+        /// for kinds other than RALLEREX and DMX.
         /// </summary>
         public override int GetHashCode()
         {
-            return DeviceType != RALLEREXDeviceType.DMX
+            return DeviceType == RALLEREXDeviceType.RALLEREX
                 ? HashCode.Combine(DeviceType, NetworkNumber, UnitNumber, Circuit)
-                : HashCode.Combine(DeviceType, NetworkNumber, Circuit);
+                : DeviceType == RALLEREXDeviceType.DMX ? HashCode.Combine(DeviceType, NetworkNumber, Circuit) : HashCode.Combine(DeviceType);
         }
 
         public bool IsRallerexUnit(int network, int unit)

@@ -129,7 +129,7 @@ public static class TimeUtilities
                 // Same year but not the start day: month and day, with the month name abbreviated.
                 string format = culture.DateTimeFormat.MonthDayPattern;
                 format = format.Replace("MMMM", "MMM");
-                datePart = displayDate.ToString(format);
+                datePart = displayDate.ToString(format, culture);
             }
         }
         else if (dayDiff == 1)
