@@ -69,14 +69,19 @@ namespace ZenriVel.DotNetShared
         public bool AddEmbeddedEntry(string embeddedName, byte[] fileBytes, CancellationToken cancellationToken)
         {
             // The check and the add are not atomic, so a concurrent caller can load the bytes and
-            // then lose the TryAdd, returning false.
+            // then lose the TryAdd, returning false after disposing what it loaded.
             if (imageDic.ContainsKey(embeddedName))
             {
                 return false;
             }
 
             var newEntry = new CacheEntry(ImageInfo.LoadBytes(fileBytes, cancellationToken), true);
-            return imageDic.TryAdd(embeddedName, newEntry);
+            if (imageDic.TryAdd(embeddedName, newEntry))
+            {
+                return true;
+            }
+            newEntry.Dispose();
+            return false;
         }
 
 
@@ -84,12 +89,13 @@ namespace ZenriVel.DotNetShared
         {
             var imageInfo = ImageInfo.LoadFile(filepath, cancellationToken, maxPixelDimension, scaledImagedQuality);
             var newEntry = new CacheEntry(imageInfo, true);
-            // When the name is already present the new entry is not stored and its loaded image is
-            // not disposed.
+            // When the name is already present the new entry is not stored, and its loaded image is
+            // disposed.
             if (imageDic.TryAdd(embeddedName, newEntry))
             {
                 return true;
             }
+            newEntry.Dispose();
             return false;
         }
 

@@ -36,7 +36,7 @@ namespace ZenriVel.DotNetShared
         {
             using (var inStream = new MemoryStream(bytes))
             using (var skStream = new SKManagedStream(inStream))
-            using (var codec = SKCodec.Create(skStream))
+            using (var codec = SKCodec.Create(skStream) ?? throw new InvalidDataException("Not a recognised image"))
             {
                 // GIFs are never scaled down, so maxPixelDimension and quality apply only to other
                 // formats.
@@ -50,6 +50,12 @@ namespace ZenriVel.DotNetShared
                     var lastBitmap = new SKBitmap(new SKImageInfo(codec.Info.Width, codec.Info.Height));
                     for (int i = 0; i < gifFrames.Length; i++)
                     {
+                        // Cancelling releases the frames decoded so far and the spare bitmap.
+                        if (cancellationToken.IsCancellationRequested)
+                        {
+                            toReturn.Dispose();
+                            lastBitmap.Dispose();
+                        }
                         cancellationToken.ThrowIfCancellationRequested();
                         var gifFrame = codec.FrameInfo[i];
                         // Durations of 10 ms or less become 100 ms; e.g. frames of 0, 50 and 5 ms
@@ -101,11 +107,12 @@ namespace ZenriVel.DotNetShared
                 using (var managedStream = new SKManagedWStream(outStream))
                 {
                     // Re-encodes in the source format, so RawBytes holds the smaller image, not
-                    // the original file bytes.
-                    resizedBitmap.Encode(managedStream, codec.EncodedFormat, scaledImagedQuality);
+                    // the original file bytes; a format that cannot be encoded, such as BMP,
+                    // keeps the original file bytes.
+                    var encoded = resizedBitmap.Encode(managedStream, codec.EncodedFormat, scaledImagedQuality);
                     managedStream.Flush();
                     image.Dispose();
-                    var toReturn = new ImageInfo(outStream.ToArray());
+                    var toReturn = new ImageInfo(encoded ? outStream.ToArray() : bytes);
                     toReturn.imageList.Add(new ImageWithDelay(resizedBitmap, TimeSpan.MaxValue));
                     return toReturn;
                 }

@@ -29,48 +29,57 @@ namespace ZenriVel.DotNetShared
 
             // The stream stays open for playback until Dispose; the header is read immediately, in
             // the fixed order below.
-            stream = File.Open(intensityFile, FileMode.Open);
+            stream = File.Open(intensityFile, FileMode.Open, FileAccess.Read, FileShare.Read);
             reader = new BinaryReader(stream, UnicodeEncoding.Unicode);
 
-            this.LayoutVersion = reader.ReadInt32();
-            this.Resolution = reader.ReadInt32();
-            this.TimePoints = reader.ReadInt32();
-
-            var numberOfTractors = reader.ReadInt32();
-
-            this.FrameSize = 0;
-
-            for (int i = 0; i < numberOfTractors; i++)
+            try
             {
-                var nameByteLength = reader.ReadInt32();
-                var nameBytes = reader.ReadBytes(nameByteLength);
-                // Names are UTF-16 with a byte length prefix, so the length counts bytes, not
-                // characters.
-                var zoneName = UnicodeEncoding.Unicode.GetString(nameBytes);
-                this.propNames.Add(zoneName);
+                this.LayoutVersion = reader.ReadInt32();
+                this.Resolution = reader.ReadInt32();
+                this.TimePoints = reader.ReadInt32();
 
-                var numberOfRanges = reader.ReadInt32();
+                var numberOfTractors = reader.ReadInt32();
 
-                for (int j = 0; j < numberOfRanges; j++)
+                this.FrameSize = 0;
+
+                for (int i = 0; i < numberOfTractors; i++)
                 {
-                    var type = (RALLEREXDeviceType)reader.ReadInt32();
-                    var startIndex = reader.ReadInt32();
-                    var networkId = reader.ReadByte();
-                    var controllerId = reader.ReadInt16();
-                    var channelCountInRange = reader.ReadInt16();
-                    // controller id was not valid until network id was also included
-                    if (type != RALLEREXDeviceType.RALLEREX) networkId = 0;
-                    channelRanges.Add(new ChannelRangeClass(type, startIndex, networkId, controllerId, channelCountInRange));
-                    // FrameSize is the channel count summed over all ranges of all props, and is
-                    // the byte count of each frame.
-                    this.FrameSize += channelCountInRange;
-                }
-            }
+                    var nameByteLength = reader.ReadInt32();
+                    var nameBytes = reader.ReadBytes(nameByteLength);
+                    // Names are UTF-16 with a byte length prefix, so the length counts bytes, not
+                    // characters.
+                    var zoneName = UnicodeEncoding.Unicode.GetString(nameBytes);
+                    this.propNames.Add(zoneName);
 
-            // E.g. 600 time points at a resolution of 5 give 3000 centiseconds, 30 seconds.
-            this.TotalCentiseconds = this.TimePoints * this.Resolution;
-            // Saved so StartOver can return to the first frame without rereading the header.
-            frameStartPosition = stream.Position;
+                    var numberOfRanges = reader.ReadInt32();
+
+                    for (int j = 0; j < numberOfRanges; j++)
+                    {
+                        var type = (RALLEREXDeviceType)reader.ReadInt32();
+                        var startIndex = reader.ReadInt32();
+                        var networkId = reader.ReadByte();
+                        var controllerId = reader.ReadInt16();
+                        var channelCountInRange = reader.ReadInt16();
+                        // controller id was not valid until network id was also included
+                        if (type != RALLEREXDeviceType.RALLEREX) networkId = 0;
+                        channelRanges.Add(new ChannelRangeClass(type, startIndex, networkId, controllerId, channelCountInRange));
+                        // FrameSize is the channel count summed over all ranges of all props, and is
+                        // the byte count of each frame.
+                        this.FrameSize += channelCountInRange;
+                    }
+                }
+
+                // E.g. 600 time points at a resolution of 5 give 3000 centiseconds, 30 seconds.
+                this.TotalCentiseconds = this.TimePoints * this.Resolution;
+                // Saved so StartOver can return to the first frame without rereading the header.
+                frameStartPosition = stream.Position;
+            }
+            catch
+            {
+                // The caller gets no object to dispose, so the file is closed here.
+                reader.Dispose();
+                throw;
+            }
         }
 
         /// <summary>

@@ -65,6 +65,25 @@ public class ImageTests
     }
 
     [Fact]
+    public void LoadBytesKeepsTheFileBytesOfAScaledImageItCannotEncode()
+    {
+        // A 4x2 24-bit BMP (file header, info header, two rows of four white pixels).
+        using var stream = new MemoryStream();
+        using (var w = new BinaryWriter(stream))
+        {
+            w.Write("BM"u8); w.Write(78); w.Write(0); w.Write(54);
+            w.Write(40); w.Write(4); w.Write(2); w.Write((short)1); w.Write((short)24);
+            w.Write(new byte[24]); w.Write(Enumerable.Repeat((byte)255, 24).ToArray());
+        }
+        var bmp = stream.ToArray();
+
+        using var image = ImageInfo.LoadBytes(bmp, CancellationToken.None, maxPixelDimension: 2);
+
+        Assert.Equal((2, 1), (image.FirstImage.Width, image.FirstImage.Height));
+        Assert.Equal(bmp, image.RawBytes);
+    }
+
+    [Fact]
     public void LoadBytesGivesGifFramesWithCumulativeTimes()
     {
         using var image = ImageInfo.LoadBytes(Gif(0, 5, 1), CancellationToken.None);

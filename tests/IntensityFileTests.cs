@@ -45,4 +45,15 @@ public class IntensityFileTests
         // The unit of a non-RALLEREX range is dropped.
         Assert.Equal(["1.1.2.1", "1.1.2.2", "7.3.0.10"], file.GetChannelList((d, n, u, c) => $"{d}.{n}.{u}.{c}"));
     }
+
+    [Fact]
+    public void SecondInstanceReadsAFileAlreadyOpen()
+    {
+        var path = WriteProbe();
+        using var first = new IntensityFile(path);
+
+        using var second = new IntensityFile(path);
+
+        Assert.Equal([1, 2, 3], second.GetNextFrame());
+    }
 }

@@ -96,6 +96,49 @@ public class NameIdCollectionTests
     }
 
     [Fact]
+    public void RemovingItemsMarksUnsavedChanges()
+    {
+        var collection = NewCollection(string.Empty);
+        var tree = Tree();
+        var arch = new Prop(null) { Name = "Arch" };
+        collection.Add(new[] { tree, arch });
+
+        collection.UnsavedChanges = false;
+        collection.Remove(tree);
+        Assert.True(collection.UnsavedChanges);
+
+        collection.UnsavedChanges = false;
+        collection.Remove(new[] { arch });
+        Assert.True(collection.UnsavedChanges);
+        Assert.Empty(collection);
+    }
+
+    [Fact]
+    public void SortWaitsForReadersAndAFailedBatchReleasesTheLock()
+    {
+        var collection = NewCollection(string.Empty);
+        collection.Add(Tree());
+        collection.Add(new Prop(null) { Name = "Arch" });
+
+        var sorter = new Thread(() => collection.Sort((a, b) => string.CompareOrdinal(a.Name, b.Name))) { IsBackground = true };
+        using (var reader = collection.GetEnumerator())
+        {
+            reader.MoveNext();
+            sorter.Start();
+            Assert.False(sorter.Join(200));
+            reader.MoveNext();
+            Assert.Equal("Arch", reader.Current.Name);
+        }
+        sorter.Join();
+        Assert.Equal(new[] { "Arch", "Tree" }, collection.Select(p => p.Name));
+
+        Assert.Throws<NullReferenceException>(() => collection.Add(new Prop[] { null! }));
+        var other = new Thread(() => collection.HasName("Tree")) { IsBackground = true };
+        other.Start();
+        Assert.True(other.Join(5000));
+    }
+
+    [Fact]
     public async Task ReloadIfChangedReloadsOnlyAfterAnOutsideWrite()
     {
         var file = Path.Combine(TestHost.NewFolder(), "props.xml");

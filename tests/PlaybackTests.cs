@@ -122,7 +122,10 @@ public class PlaybackTests
             case "index offset": data[27] ^= 0x40; break;
         }
 
-        Assert.Throws<InvalidDataException>(() => new PlaybackReader(Save(data)).Dispose());
+        var path = Save(data);
+        Assert.Throws<InvalidDataException>(() => new PlaybackReader(path).Dispose());
+        // The refused file is closed, so it opens with no sharing.
+        File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
     }
 
     [Fact]

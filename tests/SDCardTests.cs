@@ -76,6 +76,21 @@ public class SDCardTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => SDCardShowConfig.ReadFileAsync(newer));
     }
 
+    [Fact]
+    public async Task ReadHeaderOnlyFileGivesItsSettingsAndOneCard()
+    {
+        var config = new SDCardShowConfig { PlayType = SDPlayType.TriggerOpen, Interruptable = true };
+        config.SetSchedule(DayOfWeek.Monday, 18, 0, 22, 30);
+        var path = await SaveSample(config);
+        File.WriteAllBytes(path, File.ReadAllBytes(path)[..512]);
+
+        var read = await SDCardShowConfig.ReadFileAsync(path);
+
+        Assert.Equal((SDPlayType.TriggerOpen, true), (read.PlayType, read.Interruptable));
+        Assert.Equal(new TimeSpan(18, 0, 0), read.GetSchedule(DayOfWeek.Monday)!.StartTime);
+        await read.SaveFileAsync(path, 0, CancellationToken.None);
+    }
+
     [Theory]
     [InlineData(2, SDShowFileType.Main, "DM", 7, 2, "S2FILE07.DM2")]
     [InlineData(2, SDShowFileType.Start, "SE", 7, 1, "S2START.SEQ")]

@@ -76,6 +76,7 @@ public class SharedObjectCollection<T> : SharedObjectSubCollection<T>, ISharedOb
 
             int attemptNumber = 1;
             bool success = false;
+            var countBefore = Count;
             while (!success)
             {
                 try
@@ -91,6 +92,10 @@ public class SharedObjectCollection<T> : SharedObjectSubCollection<T>, ISharedOb
                     if (attemptNumber < 4)
                     {
                         Logger.LogError(ioEx, "Attempt {Number}: failed to read {Filename}", attemptNumber, Path.GetFileName(FileName));
+                        // The items and messages of the failed attempt are dropped, so the retry
+                        // does not add them again as renamed duplicates.
+                        Remove(this.Skip(countBefore).ToList());
+                        sb.Clear();
                         attemptNumber++;
                         await Task.Delay(250, cancellationToken);
                     }

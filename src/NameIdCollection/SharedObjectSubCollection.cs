@@ -87,13 +87,14 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
     }
 
     /// <summary>
-    /// Unlike Add and Clear, removing does not set UnsavedChanges.
+    /// Like Add and Clear, removing an item sets UnsavedChanges.
     /// </summary>
     public bool Remove(T item)
     {
         locker.EnterWriteLock();
         var temp = innerCol.Remove(item);
         locker.ExitWriteLock();
+        UnsavedChanges = UnsavedChanges || temp;
         return temp;
     }
 
@@ -106,20 +107,25 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
         var newItemNoName = false;
         var addCount = 0;
         locker.EnterWriteLock();
-        foreach (var item in newItems)
+        try
         {
-            if (string.IsNullOrEmpty(item.Name))
+            foreach (var item in newItems)
             {
-                newItemNoName = true;
-            }
-            else
-            {
-                innerCol.Add(item);
-                addCount++;
+                if (string.IsNullOrEmpty(item.Name))
+                {
+                    newItemNoName = true;
+                }
+                else
+                {
+                    innerCol.Add(item);
+                    addCount++;
+                }
             }
         }
-
-        locker.ExitWriteLock();
+        finally
+        {
+            locker.ExitWriteLock();
+        }
         // Set only when something was added, so a batch of unnamed items leaves the flag as it
         // was.
         UnsavedChanges = UnsavedChanges || addCount > 0;
@@ -135,17 +141,24 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
     }
 
     /// <summary>
-    /// Missing items are skipped silently, and UnsavedChanges is not set.
+    /// Missing items are skipped silently; UnsavedChanges is set when any item was removed.
     /// </summary>
     public virtual void Remove(IEnumerable<T> items)
     {
+        var removed = false;
         locker.EnterWriteLock();
-        foreach (var item in items)
+        try
         {
-            innerCol.Remove(item);
+            foreach (var item in items)
+            {
+                removed |= innerCol.Remove(item);
+            }
         }
-
-        locker.ExitWriteLock();
+        finally
+        {
+            locker.ExitWriteLock();
+        }
+        UnsavedChanges = UnsavedChanges || removed;
     }
 
     public void MoveUp(int currentIndex)
@@ -187,19 +200,18 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
     }
 
     /// <summary>
-    /// The list is sorted in place while holding only the read lock, so other readers can enumerate
-    /// it during the sort.
+    /// The list is sorted in place under the write lock, so the sort waits for readers to finish.
     /// </summary>
     public void Sort(Comparison<T> sortFunc)
     {
-        locker.EnterReadLock();
+        locker.EnterWriteLock();
         try
         {
             innerCol.Sort(sortFunc);
         }
         finally
         {
-            locker.ExitReadLock();
+            locker.ExitWriteLock();
         }
     }
 
@@ -314,9 +326,9 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
     }
 
     /// <summary>
-    /// The duplicate-name check happens before the write lock is taken, so two renames can race to
-    /// the same name. Renaming an item to its current name also fails, because HasName finds the
-    /// item itself.
+    /// The duplicate-name check happens under the write lock, so two renames cannot race to the
+    /// same name. Renaming an item to its current name also fails, because HasName finds the item
+    /// itself.
     /// </summary>
     public void Rename(T item, string newName)
     {
@@ -325,14 +337,20 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
             throw new Exception("Rename failed. New name cannot be blank.");
         }
 
-        if (HasName(newName))
-        {
-            throw new Exception("Rename failed. There is a already an item with name: " + newName);
-        }
-
         locker.EnterWriteLock();
-        item.Name = newName;
-        locker.ExitWriteLock();
+        try
+        {
+            if (HasName(newName))
+            {
+                throw new Exception("Rename failed. There is a already an item with name: " + newName);
+            }
+
+            item.Name = newName;
+        }
+        finally
+        {
+            locker.ExitWriteLock();
+        }
         UnsavedChanges = true;
     }
 

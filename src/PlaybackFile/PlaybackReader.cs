@@ -18,77 +18,86 @@ public class PlaybackReader : PlaybackBase, IDisposable
     {
         PlaybackFile = filename;
         fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-        using (var normalReader = new BinaryReader(fileStream, System.Text.Encoding.UTF8, true))
+        try
         {
-            var prefix = normalReader.ReadBytes(4);
-            if (!FilePrefix.SequenceEqual(prefix))
+            using (var normalReader = new BinaryReader(fileStream, System.Text.Encoding.UTF8, true))
             {
-                throw new InvalidDataException("Not a valid playback file");
-            }
+                var prefix = normalReader.ReadBytes(4);
+                if (!FilePrefix.SequenceEqual(prefix))
+                {
+                    throw new InvalidDataException("Not a valid playback file");
+                }
 
-            FileVersion = normalReader.ReadInt32();
-            // Older versions are accepted; only files newer than this reader are refused.
-            if (FileVersion > CurrentFileVersion)
-            {
-                throw new InvalidDataException("Playback file was created with a later version of the software.");
-            }
+                FileVersion = normalReader.ReadInt32();
+                // Older versions are accepted; only files newer than this reader are refused.
+                if (FileVersion > CurrentFileVersion)
+                {
+                    throw new InvalidDataException("Playback file was created with a later version of the software.");
+                }
 
-            int indexCount = normalReader.ReadInt32();
-            // The count must cover the three fixed sections and fit the remaining bytes at eight
-            // bytes per entry, limiting the allocation.
-            if (indexCount < FixedSectionCount ||
-                indexCount > (fileStream.Length - fileStream.Position) / sizeof(long))
-                throw new InvalidDataException("Invalid index.");
-
-            // Seeding with the entry count makes the XOR sequence reproducible, so the writer must
-            // use the same seed and draw order.
-            var deobfuscator = new Random(indexCount);
-            long prevIndexOffset = 0;
-
-            SectionStartList.Clear();
-            SectionStartList.Capacity = indexCount;
-            
-            for (int i = 0; i < indexCount; ++i)
-            {
-                var obfuscated = normalReader.ReadInt64();
-                // reconstruct index, that was obfuscated by relying on reproducible random
-                // numbers which aren't a security mechanism per se, but raise the bar for 
-                // users to accidentally mess things up.
-                byte[] rawData = new byte[8];
-                deobfuscator.NextBytes(rawData);
-                var xorData = BitConverter.ToInt64(rawData, 0);
-                var indexOffset = obfuscated ^ xorData;
-                // Offsets must not decrease and must stay within the file, which keeps every
-                // section size non-negative.
-                if (indexOffset < prevIndexOffset || indexOffset > fileStream.Length)
+                int indexCount = normalReader.ReadInt32();
+                // The count must cover the three fixed sections and fit the remaining bytes at eight
+                // bytes per entry, limiting the allocation.
+                if (indexCount < FixedSectionCount ||
+                    indexCount > (fileStream.Length - fileStream.Position) / sizeof(long))
                     throw new InvalidDataException("Invalid index.");
-                SectionStartList.Add(indexOffset);
-                prevIndexOffset = indexOffset;
-            }
+
+                // Seeding with the entry count makes the XOR sequence reproducible, so the writer must
+                // use the same seed and draw order.
+                var deobfuscator = new Random(indexCount);
+                long prevIndexOffset = 0;
+
+                SectionStartList.Clear();
+                SectionStartList.Capacity = indexCount;
             
-            // A file-length sentinel lets the final section's size be computed as the next offset
-            // minus its own.
-            SectionStartList.Add(fileStream.Length );
+                for (int i = 0; i < indexCount; ++i)
+                {
+                    var obfuscated = normalReader.ReadInt64();
+                    // reconstruct index, that was obfuscated by relying on reproducible random
+                    // numbers which aren't a security mechanism per se, but raise the bar for 
+                    // users to accidentally mess things up.
+                    byte[] rawData = new byte[8];
+                    deobfuscator.NextBytes(rawData);
+                    var xorData = BitConverter.ToInt64(rawData, 0);
+                    var indexOffset = obfuscated ^ xorData;
+                    // Offsets must not decrease and must stay within the file, which keeps every
+                    // section size non-negative.
+                    if (indexOffset < prevIndexOffset || indexOffset > fileStream.Length)
+                        throw new InvalidDataException("Invalid index.");
+                    SectionStartList.Add(indexOffset);
+                    prevIndexOffset = indexOffset;
+                }
+            
+                // A file-length sentinel lets the final section's size be computed as the next offset
+                // minus its own.
+                SectionStartList.Add(fileStream.Length );
 
-            fileStream.Position = SectionStartList[0];
-            SettingsFromBytes(normalReader);
+                fileStream.Position = SectionStartList[0];
+                SettingsFromBytes(normalReader);
 
-            fileStream.Position = SectionStartList[1];
-            LoopsFromBytes(normalReader);
+                fileStream.Position = SectionStartList[1];
+                LoopsFromBytes(normalReader);
 
-            // An empty lights-off section yields null and leaves the block with no commands.
-            byte[] compressed = GetCompressedData(SectionStartList[2], SectionStartList[3]);
-            if (compressed is not null)
-            {
-                LightsOff.LoadCompressed(compressed);
+                // An empty lights-off section yields null and leaves the block with no commands.
+                byte[] compressed = GetCompressedData(SectionStartList[2], SectionStartList[3]);
+                if (compressed is not null)
+                {
+                    LightsOff.LoadCompressed(compressed);
+                }
+
+                SecondsList.Clear();
+                // Each entry past the fixed three is one second, left null until loaded.
+                for (int sec = 3; sec < indexCount; ++sec)
+                {
+                    SecondsList.Add(null);
+                }
             }
-
-            SecondsList.Clear();
-            // Each entry past the fixed three is one second, left null until loaded.
-            for (int sec = 3; sec < indexCount; ++sec)
-            {
-                SecondsList.Add(null);
-            }
+        }
+        catch
+        {
+            // The caller gets no reader to dispose, so the stream is closed here.
+            fileStream.Dispose();
+            throw;
         }
     }
     

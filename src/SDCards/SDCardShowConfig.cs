@@ -119,11 +119,12 @@ namespace ZenriVel.DotNetShared.SDCards
             }
 
             var binMarker = new byte[RallerexShowFilesHeaderBytes.Length];
-            // If the file ends before the marker, this returns with Cards empty and the header
-            // undecoded, so play settings keep their defaults.
+            // If the file ends before the marker, the header alone gives the settings and one card.
             if (await fileStream.ReadAsync(binMarker, 0, binMarker.Length).ConfigureAwait(false) != binMarker.Length)
             {
                 // No embedded XML configuration
+                result.Cards.Add(new Card());
+                result.ExtractScheduleBufferInformation(binHeader);
                 return result;
             }
 
@@ -149,8 +150,10 @@ namespace ZenriVel.DotNetShared.SDCards
             }
             else if (!binMarker.SequenceEqual(RallerexShowFilesHeaderBytes))
             {
-                // Without the marker there is no XML. Returning here skips the header decode, just
-                // like the short-read case.
+                // Without the marker there is no XML, so the header alone gives the settings and
+                // one card, just like the short-read case.
+                result.Cards.Add(new Card());
+                result.ExtractScheduleBufferInformation(binHeader);
                 return result;
             }
 
