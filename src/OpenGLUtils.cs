@@ -100,7 +100,8 @@ namespace ZenriVel.DotNetShared
 		{
 			if (String.IsNullOrEmpty(filename))
 				throw new ArgumentException(filename);
-			return LoadTexture(new Bitmap(filename));
+			using var bmp = new Bitmap(filename);
+			return LoadTexture(bmp);
 		}
 
 		public static int LoadTexture(Bitmap bmp)

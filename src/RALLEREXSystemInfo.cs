@@ -33,10 +33,11 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
         // of losing all of them.
         try
         {
-            var win32_cpu = new ManagementObjectSearcher("SELECT * FROM Win32_processor");
+            using var win32_cpu = new ManagementObjectSearcher("SELECT * FROM Win32_processor");
+            using var win32_cpuResults = win32_cpu.Get();
             // First throws when the query returns nothing; the catch then keeps the empty default.
-            var processor = win32_cpu.Get().Cast<ManagementObject>().First();
-            CPUDesc = CleanString(processor["Description"] as string ?? "");
+            var processor = win32_cpuResults.Cast<ManagementObject>().First();
+            CPUDesc = CleanString(processor["Name"] as string ?? "");
         }
         catch (Exception)
         {
@@ -45,8 +46,9 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
 
         try
         {
-            var win32Os = new ManagementObjectSearcher("Select * from Win32_OperatingSystem");
-            var os = win32Os.Get().Cast<ManagementObject>().First();
+            using var win32Os = new ManagementObjectSearcher("Select * from Win32_OperatingSystem");
+            using var win32OsResults = win32Os.Get();
+            var os = win32OsResults.Cast<ManagementObject>().First();
             Win32Desc = ((string)os["Caption"]).Trim();
         }
         catch (Exception)
@@ -56,8 +58,9 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
 
         try
         {
-            var win32Os = new ManagementObjectSearcher("Select * from Win32_Processor");
-            var os = win32Os.Get().Cast<ManagementObject>().First();
+            using var win32Os = new ManagementObjectSearcher("Select * from Win32_Processor");
+            using var win32OsResults = win32Os.Get();
+            var os = win32OsResults.Cast<ManagementObject>().First();
             Win32Arch = Convert.ToString(os["AddressWidth"]);
         }
         catch (Exception)
@@ -67,8 +70,9 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
 
         try
         {
-            var win32Os = new ManagementObjectSearcher("Select * from Win32_OperatingSystem");
-            var os = win32Os.Get().Cast<ManagementObject>().First();
+            using var win32Os = new ManagementObjectSearcher("Select * from Win32_OperatingSystem");
+            using var win32OsResults = win32Os.Get();
+            var os = win32OsResults.Cast<ManagementObject>().First();
             Win32_version = (string)os["Version"];
         }
         catch (Exception)
@@ -77,8 +81,9 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
         }
         try
         {
-            var win32Cs = new ManagementObjectSearcher("Select * from Win32_ComputerSystem");
-            var cs = win32Cs.Get().Cast<ManagementObject>().First();
+            using var win32Cs = new ManagementObjectSearcher("Select * from Win32_ComputerSystem");
+            using var win32CsResults = win32Cs.Get();
+            var cs = win32CsResults.Cast<ManagementObject>().First();
             Win32Memory = $"{Convert.ToUInt64(cs["TotalPhysicalMemory"]) / (1024.0 * 1024 * 1024):0.0} GB";
         }
         catch (Exception)
@@ -87,8 +92,9 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
         }
         try
         {
-            var win32DisplayConfig = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-            var dispConfig = win32DisplayConfig.Get().OfType<ManagementObject>();
+            using var win32DisplayConfig = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
+            using var win32DisplayConfigResults = win32DisplayConfig.Get();
+            var dispConfig = win32DisplayConfigResults.OfType<ManagementObject>();
             foreach (var v in dispConfig)
             {
                 var desc = v["Description"] as string;

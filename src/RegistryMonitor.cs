@@ -153,7 +153,13 @@ public sealed partial class RegistryMonitor : IDisposable
 
     public void Dispose()
     {
-        // Stop must run before disposed is set, since Stop throws on a disposed instance.
+        // A second call does nothing. Stop must run before disposed is set, since Stop throws on
+        // a disposed instance.
+        if (disposed)
+        {
+            return;
+        }
+
         Stop();
         _cancellationEvent.Dispose();
 

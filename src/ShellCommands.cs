@@ -24,7 +24,7 @@ namespace ZenriVel.DotNetShared {
 		private const int CurrentVersion = 2;
 		private const string EntryTag = "command";
 		private const string RootXmlTag = "commandMap";
-		private readonly Dictionary<string, CommandClass> commands = new Dictionary<string, CommandClass>();
+		private Dictionary<string, CommandClass> commands = new Dictionary<string, CommandClass>();
 		private ILogger? logger;
 		private string? filename;
 		private FileSystemWatcher? watcher;
@@ -83,9 +83,25 @@ namespace ZenriVel.DotNetShared {
 			}
 
 			try {
-				// The old commands are cleared before reading. A duplicate key in the file makes
-				// Add throw, which ends the load and logs it.
-				commands.Clear();
+				// Only set on the first load. Reloads pass false, so the one watcher is reused. It
+				// is set before reading, so a file that fails to read is still watched.
+				if (createWatcher) {
+					watcher = new FileSystemWatcher() {
+						Path = basePath,
+						Filter = "cmdmap.lcm",
+						NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime | NotifyFilters.Security,
+						EnableRaisingEvents = true
+					};
+
+					ConnectEvents();
+				}
+
+				// The entries are read into a new map, which replaces the old commands only once
+				// the whole file has been read. A file that fails to read (locked, malformed, or a
+				// duplicate key, which makes Add throw) ends the load, logs it and keeps the old
+				// commands; and a reload on the timer thread never changes a map another thread
+				// is reading.
+				var loaded = new Dictionary<string, CommandClass>();
 
 				using (XmlReader xml = XmlReader.Create(filename)) {
 					while (xml.Read()) {
@@ -103,27 +119,16 @@ namespace ZenriVel.DotNetShared {
 							string? xmlWindowStyle = xml.GetAttribute("windowStyle") ?? "2";
 
 							if (!string.IsNullOrWhiteSpace(key) && !string.IsNullOrWhiteSpace(command) && int.TryParse(xmlWindowStyle, out int windowStyle)) {
-								commands.Add(key, new CommandClass(command, windowStyle));
+								loaded.Add(key, new CommandClass(command, windowStyle));
 							}
 						} else if (xml.Name == RootXmlTag) {
 							// With no version attribute, Convert.ToInt32(null) gives 0.
 							FileVersion = Convert.ToInt32(xml.GetAttribute("version"));
 						}
 					}
-
-					// Only set on the first load. Reloads pass false, so the one watcher is
-					// reused.
-					if (createWatcher) {
-						watcher = new FileSystemWatcher() {
-							Path = basePath,
-							Filter = "cmdmap.lcm",
-							NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime | NotifyFilters.Security,
-							EnableRaisingEvents = true
-						};
-
-						ConnectEvents();
-					}
 				}
+
+				commands = loaded;
 			} catch (Exception ex) {
 				logger ??= Global.LogFactory.CreateLogger<ShellCommands>();
 				logger.LogError(ex, "ShellCommands.Load: {filename}", filename);

@@ -116,13 +116,14 @@ public class OnlineTests
     }
 
     [Theory]
-    [InlineData("5.2.0.1", "", "5.4.1")]
-    [InlineData("5.2.0.1", "5.4.1", null)]
-    [InlineData("7.0.0.0", "", null)]
+    [InlineData("5.2.1", "", "5.4.1")]
+    [InlineData("5.2.1", "5.4.1", null)]
+    [InlineData("5.4.1", "", null)]
+    [InlineData("7.0.0", "", null)]
     public async Task UpdateCheckerFindsNewestReleaseOfSameMajorNotYetShown(string current, string lastShown, string? expected)
     {
         // Release titles name the product as the code's own pattern does; the name is taken from
-        // that pattern. Versions follow the code's Major.Minor.0.Revision form.
+        // that pattern. The running version is Major.Minor.Build, as PostInstall.AppVersion is.
         var pattern = ((Regex)typeof(UpdateChecker).GetMethod("SoftwareReleaseSubjectLineRegex", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null)!).ToString();
         var product = pattern[..pattern.IndexOf('\\')];
         var items = string.Concat(new[] { "5.3.0", "6.0.0", "5.4.1", "5.1.0", "5.2.0" }

@@ -58,6 +58,36 @@ public class ShellCommandTests : IDisposable
         Assert.Equal(1, commands.FileVersion);
     }
 
+    [Fact]
+    public void ReloadOfAFileThatFailsToReadKeepsTheCommands()
+    {
+        File.WriteAllText(MapFile, """<commandMap version="2"><command key="a" command="first" /></commandMap>""");
+        using var commands = new ShellCommands();
+        commands.Load(false);
+
+        File.WriteAllText(MapFile, """<commandMap version="2"><command key="b" command="second" /><command""");
+        commands.Load(false);
+
+        Assert.Equal(["a first"], commands.CommandList.Select(c => $"{c.Key} {c.ShellCommand}"));
+    }
+
+    [Fact]
+    public async Task CommandsCanBeListedWhileAReloadRuns()
+    {
+        File.WriteAllText(MapFile, $"<commandMap>{string.Concat(Enumerable.Range(0, 200).Select(i => $"<command key=\"k{i}\" command=\"c{i}\" />"))}</commandMap>");
+        using var commands = new ShellCommands();
+        commands.Load(false);
+
+        var reloads = Task.Run(() =>
+        {
+            for (var i = 0; i < 200; i++)
+                commands.Load(false);
+        });
+        while (!reloads.IsCompleted)
+            Assert.Equal(200, commands.CommandList.Count);
+        await reloads;
+    }
+
     private sealed record Sequence(string CommandKey, string Filepath, string Author, string CreatedAt, string MediaFilename,
         string ModifiedBy, string MusicAlbum, string MusicArtist, string MusicTitle) : IShellCommandInfo;
 

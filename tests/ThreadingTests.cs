@@ -25,6 +25,30 @@ public class ThreadingTests
     }
 
     [Fact]
+    public async Task RunningTasksCanBeEnumeratedWhileATaskCompletes()
+    {
+        var manager = new BackgroundTaskManager();
+        var works = new[] { new TaskCompletionSource(), new TaskCompletionSource() };
+        var completed = new TaskCompletionSource();
+        manager.TaskCompleted += (_, _) => completed.TrySetResult();
+        foreach (var work in works)
+            manager.Add(new BackgroundTask("Title", "Description", work.Task, new Progress<BackgroundTaskProgress>(), new CancellationTokenSource()));
+
+        var listed = 0;
+        foreach (var _ in manager.RunningTasks)
+        {
+            if (listed++ == 0)
+            {
+                works[0].SetResult();
+                await completed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            }
+        }
+
+        Assert.Equal(2, listed);
+        Assert.Single(manager.RunningTasks);
+    }
+
+    [Fact]
     public void LimitedConcurrencyTaskSchedulerNeverRunsMoreThanItsLevel()
     {
         using var scheduler = new LimitedConcurrencyTaskScheduler(2);

@@ -42,6 +42,15 @@ public class WindowsPartsTests
     }
 
     [Fact]
+    public void RegistryMonitorCanBeDisposedTwice()
+    {
+        var monitor = new RegistryMonitor(@"HKCU\Software");
+        monitor.Dispose();
+        monitor.Dispose();
+        Assert.False(monitor.IsMonitoring);
+    }
+
+    [Fact]
     public void PostInstallGivesTheAppVersionAndItsPublicText()
     {
         Assert.Equal(new Version(60, 4, 2), PostInstall.AppVersion);

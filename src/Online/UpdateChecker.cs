@@ -53,7 +53,7 @@ public partial class UpdateChecker : INotifyPropertyChanged
     {
         int latestMajor = currentVersion.Major;
         int latestMinor = currentVersion.Minor;
-        int latestRevision = currentVersion.Revision;
+        int latestRevision = currentVersion.Build;
 
         if (TextUtils.TryParseVersion(lastUpdateDisplayed, out int lastMajor, out int lastMinor, out int lastRevision))
         {

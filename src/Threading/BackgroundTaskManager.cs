@@ -21,7 +21,8 @@ namespace ZenriVel.DotNetShared.Threading
 		public event EventHandler<BackgroundTask> TaskCompleted;
 
 		/// <summary>
-		/// RunningTasks wraps this same list, so it shows each add and remove as it happens.
+		/// RunningTasks is a copy of this list, taken under the lock at each add and remove, so it
+		/// can be enumerated while a task completes on another thread.
 		/// </summary>
 		private readonly List<BackgroundTask> runningTasks = new();
 		/// <summary>
@@ -32,15 +33,15 @@ namespace ZenriVel.DotNetShared.Threading
 		private readonly object padLock = new();
 
 		/// <summary>
-		/// Initializes the class, including exposing a read-only version
+		/// Initializes the class, including exposing a read-only copy
 		/// of the list of background tasks for the UI to use.
 		/// </summary>
-		public BackgroundTaskManager() => RunningTasks = runningTasks.AsReadOnly();
+		public BackgroundTaskManager() => RunningTasks = runningTasks.ToArray();
 
 		/// <summary>
 		/// Gets a list of background tasks which are currently executing.
 		/// </summary>
-		public IReadOnlyCollection<BackgroundTask> RunningTasks { get; }
+		public IReadOnlyCollection<BackgroundTask> RunningTasks { get; private set; }
 
 		/// <summary>
 		/// Adds a background task to the manager, sets it to remove
@@ -51,14 +52,20 @@ namespace ZenriVel.DotNetShared.Threading
 		{
 			// Thread-safe addition to the list of background tasks
 			lock (this.padLock)
+			{
 				this.runningTasks.Add(backgroundTask);
+				this.RunningTasks = this.runningTasks.ToArray();
+			}
 
 			// Once the task completes.
 			backgroundTask.WorkTask.ContinueWith(_ =>
 			{
 				// Thread-safe removal from the list of background tasks.
 				lock (this.padLock)
+				{
 					this.runningTasks.Remove(backgroundTask);
+					this.RunningTasks = this.runningTasks.ToArray();
+				}
 
 				// Invoke any 'TaskCompleted' event subscribers.
 				this.TaskCompleted?.Invoke(this, backgroundTask);
