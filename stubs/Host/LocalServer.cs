@@ -58,6 +58,8 @@ public sealed class LocalServer : IDisposable
     private void Answer(HttpListenerContext context)
     {
         using var response = context.Response;
+        // Each connection serves one request, so a client never reuses one the listener closed.
+        response.KeepAlive = false;
         var path = Uri.UnescapeDataString(context.Request.Url!.AbsolutePath);
         var file = Path.Combine(folder, path.TrimStart('/'));
         var body = context.Request.HttpMethod != "POST"
