@@ -46,14 +46,14 @@ namespace ZenriVel.DotNetShared.SDCards
         /// These raw ASCII bytes sit between the header and the XML. They spell the same text as
         /// the XML root element name.
         /// </summary>
-        private static readonly byte[] RallerexShowFilesHeaderBytes = Encoding.ASCII.GetBytes("lorsbf");
+        private static readonly byte[] RallerexShowFilesHeaderBytes = Encoding.ASCII.GetBytes(RallerexShowFilesHeader);
 
         private readonly ILogger logger = Global.LogFactory.CreateLogger("SDCardShowConfig");
         /// <summary>
         /// There are seven slots indexed by DayOfWeek, with Sunday at 0. Null entries are left as
         /// zero bytes in the header.
         /// </summary>
-        private readonly ShowScheduleDef?[] schedule = new ShowScheduleDef[7];
+        private readonly ShowScheduleDef?[] schedule = new ShowScheduleDef[TimeConstants.DaysPerWeek];
 
         public bool IsFirstCard => CardOrdinal == 1;
 
@@ -300,7 +300,7 @@ namespace ZenriVel.DotNetShared.SDCards
                 await xmlWriter.WriteStartElementAsync(null, XtndXmlFileNodeText, null).ConfigureAwait(false);
                 // IDs are renumbered by list position, so OriginalFileIndex read back reflects the
                 // order at save time.
-                xmlWriter.WriteAttributeString("ID", XmlConvert.ToString(i));
+                xmlWriter.WriteAttributeString(XtndXmlFileIdText, XmlConvert.ToString(i));
                 xmlWriter.WriteAttributeString(XtndXmlFileNameText, showFile.Filename);
                 xmlWriter.WriteAttributeString(XtndXmlFilePathText, showFile.FileDirectory);
                 await xmlWriter.WriteEndElementAsync().ConfigureAwait(false);
@@ -385,8 +385,8 @@ namespace ZenriVel.DotNetShared.SDCards
         private async Task LoadCardSet(XmlReader reader)
         {
             await reader.MoveToContentAsync().ConfigureAwait(false);
-            var idVal = reader.GetAttribute(XtndXmlSDCardsSeqText);
-            CardOrdinal = string.IsNullOrEmpty(idVal) ? 1 : XmlConvert.ToInt32(idVal);
+            var cardSequenceText = reader.GetAttribute(XtndXmlSDCardsSeqText);
+            CardOrdinal = string.IsNullOrEmpty(cardSequenceText) ? 1 : XmlConvert.ToInt32(cardSequenceText);
 
             while (reader.ReadToFollowing(XtndXmlSDCardHeader))
             {
@@ -409,13 +409,13 @@ namespace ZenriVel.DotNetShared.SDCards
                     // Ports missing NetID or Speed, or with a non-integer ID or NetType, are
                     // skipped. A present but non-numeric NetID or Speed throws FormatException
                     // from XmlConvert.
-                    if (netId != null && speed != null && int.TryParse(idText, out var idVal2) && int.TryParse(netType, out var netTypeVal))
+                    if (netId != null && speed != null && int.TryParse(idText, out var portNumber) && int.TryParse(netType, out var netTypeVal))
                     {
                         var logicalLink = XmlConvert.ToBoolean(isLinkText.ToLowerInvariant());
                         var port = new DirectorPort
                         {
                             DirectorNumber = cardId,
-                            PortNumber = idVal2,
+                            PortNumber = portNumber,
                             PortProtocol = GetProtocol(logicalLink, netTypeVal),
                             SequenceNetwork = XmlConvert.ToInt32(netId),
                             PortSpeed = (RALLEREXNetworkSpeed)XmlConvert.ToInt32(speed),
@@ -498,7 +498,7 @@ namespace ZenriVel.DotNetShared.SDCards
             {
                 // Day i occupies four bytes from 8 + 4 * i: start hour, start minute, end hour,
                 // end minute. Sunday uses bytes 8 to 11 and Saturday uses bytes 32 to 35.
-                var start = 8 + 4 * i;
+                var start = DayBase + DaySize * i;
                 schedule[i] = new ShowScheduleDef(MathUtils.BcdToInt(buffer[start]),
                                                   MathUtils.BcdToInt(buffer[start + 1]),
                                                   MathUtils.BcdToInt(buffer[start + 2]),
@@ -596,18 +596,18 @@ namespace ZenriVel.DotNetShared.SDCards
 
             // Write daily start/end times
 
-            for (var i = 0; i < 7; i++)
+            for (var i = 0; i < TimeConstants.DaysPerWeek; i++)
             {
-                var start = 8 + 4 * i;
+                var start = DayBase + DaySize * i;
                 var curSchedule = schedule[i];
                 // A day with no schedule leaves its four bytes at zero.
                 if (curSchedule == null) continue;
                 // TimeSpan keeps only the hour part below a day, so an end hour of 24 is saved as
                 // hour 0.
-                buffer[start] = (byte)MathUtils.ByteToBcd((byte)curSchedule.StartTime.Hours);
-                buffer[start + 1] = (byte)MathUtils.ByteToBcd((byte)curSchedule.StartTime.Minutes);
-                buffer[start + 2] = (byte)MathUtils.ByteToBcd((byte)curSchedule.EndTime.Hours);
-                buffer[start + 3] = (byte)MathUtils.ByteToBcd((byte)curSchedule.EndTime.Minutes);
+                buffer[start] = MathUtils.ByteToBcd(curSchedule.StartTime.Hours);
+                buffer[start + 1] = MathUtils.ByteToBcd(curSchedule.StartTime.Minutes);
+                buffer[start + 2] = MathUtils.ByteToBcd(curSchedule.EndTime.Hours);
+                buffer[start + 3] = MathUtils.ByteToBcd(curSchedule.EndTime.Minutes);
             }
 
             // Writes 32-bits of logical network mapping
