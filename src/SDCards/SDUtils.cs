@@ -19,7 +19,7 @@ public static class SDUtils {
 
     public static string ShowNumberString(int showNumber) {
         // The range 1 to 9 keeps the show tag to one digit, so "S3" always has two characters.
-        if (showNumber < 1 || showNumber > 9) {
+        if (showNumber < 1 || showNumber > MaxShowsPerCard) {
             throw new ArgumentOutOfRangeException(nameof(showNumber));
         }
 
@@ -40,7 +40,7 @@ public static class SDUtils {
                 "EX" => ".EXH",
                 "MP" => ".MP3",
                 _ => throw new ArgumentException($"Invalid file extension: {baseExt}")
-            };;
+            };
         }
 
         return baseExt switch {
@@ -49,7 +49,7 @@ public static class SDUtils {
             "DM" => ".DM" + portNumber,
             "EX" => ".EX" + portNumber,
             _ => throw new ArgumentException($"Invalid file extension: {baseExt}")
-        };;
+        };
     }
     public static string GetTempPath(string cardPath, int showNumber, int seqNumber, string baseExt, int portNumber = 1) {
         // Only the upper bound is checked here. The start and filler sentinels are negative and
