@@ -82,8 +82,8 @@ public class PlaybackBase : IShellCommandInfo
     {
         // The loop count is read unchecked, so each entry is only bounded by the stream running
         // out.
-        int i = reader.ReadInt32();
-        for (int j = 0; j < i; ++j)
+        int loopCount = reader.ReadInt32();
+        for (int i = 0; i < loopCount; ++i)
         {
             loops.Add(new LoopBackPoint(reader));
         }

@@ -87,7 +87,7 @@ public class PlaybackReader : PlaybackBase, IDisposable
 
                 SecondsList.Clear();
                 // Each entry past the fixed three is one second, left null until loaded.
-                for (int sec = 3; sec < indexCount; ++sec)
+                for (int sec = FixedSectionCount; sec < indexCount; ++sec)
                 {
                     SecondsList.Add(null);
                 }
