@@ -44,9 +44,9 @@ public abstract class SharedObjectBase
         }
 
         SharedObjectBase? newObject = null;
-        using (StringReader writer2 = new StringReader(xmlData))
+        using (StringReader stringReader = new StringReader(xmlData))
         {
-            using (XmlReader reader = XmlReader.Create(writer2))
+            using (XmlReader reader = XmlReader.Create(stringReader))
             {
                 while (reader.Read())
                 {

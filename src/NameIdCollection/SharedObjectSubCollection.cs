@@ -92,10 +92,10 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
     public bool Remove(T item)
     {
         locker.EnterWriteLock();
-        var temp = innerCol.Remove(item);
+        var removed = innerCol.Remove(item);
         locker.ExitWriteLock();
-        UnsavedChanges = UnsavedChanges || temp;
-        return temp;
+        UnsavedChanges = UnsavedChanges || removed;
+        return removed;
     }
 
     /// <summary>
@@ -312,17 +312,17 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
     public T CreateCopy(T sourceItem, string newName)
     {
         locker.EnterWriteLock();
-        var regularProp = sourceItem.Clone(true, false) as T;
-        if (regularProp != null)
+        var copy = sourceItem.Clone(true, false) as T;
+        if (copy != null)
         {
-            regularProp.Name = newName;
-            innerCol.Add(regularProp);
+            copy.Name = newName;
+            innerCol.Add(copy);
             UnsavedChanges = true;
         }
 
         locker.ExitWriteLock();
 
-        return regularProp!;
+        return copy!;
     }
 
     /// <summary>
@@ -368,12 +368,12 @@ public class SharedObjectSubCollection<T> : ICollection<T> where T : SharedObjec
         var newObject = (T)Activator.CreateInstance(typeof(T), id!)!;
         // Always false because of the constraint T : SharedObjectBase, so attributes are always
         // read.
-        if (newObject is not SharedObjectBase regularProp)
+        if (newObject is not SharedObjectBase sharedObject)
         {
             return newObject;
         }
 
-        regularProp.ReadXmlAttributes(reader, XmlProperties);
+        sharedObject.ReadXmlAttributes(reader, XmlProperties);
         return newObject;
     }
 
