@@ -44,51 +44,51 @@ namespace ZenriVel.DotNetShared.Colors
             }
             else
             {
-                // Splits the hue circle into six sectors; hue 0.5 gives var_h 3.0, sector 3,
+                // Splits the hue circle into six sectors; hue 0.5 gives scaledHue 3.0, sector 3,
                 // fraction 0.
-                double var_h = hsv.Hue * 6;
-                var var_i = (int)var_h;
-                var var_1 = hsv.Value * (1 - hsv.Saturation);
-                var var_f = var_h - var_i;
+                double scaledHue = hsv.Hue * 6;
+                var sector = (int)scaledHue;
+                var lowest = hsv.Value * (1 - hsv.Saturation);
+                var fraction = scaledHue - sector;
 
                 // The modulo sends hue 1.0 (sector 6) back to sector 0, red.
-                switch (var_i % 6)
+                switch (sector % 6)
                 {
 
                 case 0:
                     r = hsv.Value;
-                    g = hsv.Value * (1 - hsv.Saturation * (1 - var_f));
-                    b = var_1;
+                    g = hsv.Value * (1 - hsv.Saturation * (1 - fraction));
+                    b = lowest;
                     break;
 
                 case 1:
-                    r = hsv.Value * (1 - hsv.Saturation * var_f);
+                    r = hsv.Value * (1 - hsv.Saturation * fraction);
                     g = hsv.Value;
-                    b = var_1;
+                    b = lowest;
                     break;
 
                 case 2:
-                    r = var_1;
+                    r = lowest;
                     g = hsv.Value;
-                    b = hsv.Value * (1 - hsv.Saturation * (1 - var_f));
+                    b = hsv.Value * (1 - hsv.Saturation * (1 - fraction));
                     break;
 
                 case 3:
-                    r = var_1;
-                    g = hsv.Value * (1 - hsv.Saturation * var_f);
+                    r = lowest;
+                    g = hsv.Value * (1 - hsv.Saturation * fraction);
                     b = hsv.Value;
                     break;
 
                 case 4:
-                    r = hsv.Value * (1 - hsv.Saturation * (1 - var_f));
-                    g = var_1;
+                    r = hsv.Value * (1 - hsv.Saturation * (1 - fraction));
+                    g = lowest;
                     b = hsv.Value;
                     break;
 
                 default:
                     r = hsv.Value;
-                    g = var_1;
-                    b = hsv.Value * (1 - hsv.Saturation * var_f);
+                    g = lowest;
+                    b = hsv.Value * (1 - hsv.Saturation * fraction);
                     break;
                 }
             }
@@ -129,7 +129,7 @@ namespace ZenriVel.DotNetShared.Colors
 
             // Saturation is 1 - min/max; for R=200, G=100, B=50 that is 1 - 50/200 = 0.75. Black
             // is defined as saturation 0.
-            result.Saturation = (max == 0) ? 0.0 : (1.0 - ((double)min / (double)max));
+            result.Saturation = (max == 0) ? 0.0 : (1.0 - ((double)min / max));
 
             result.Value = max / 255.0;
 
