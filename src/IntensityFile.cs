@@ -38,31 +38,31 @@ namespace ZenriVel.DotNetShared
                 this.Resolution = reader.ReadInt32();
                 this.TimePoints = reader.ReadInt32();
 
-                var numberOfTractors = reader.ReadInt32();
+                var numberOfProps = reader.ReadInt32();
 
                 this.FrameSize = 0;
 
-                for (int i = 0; i < numberOfTractors; i++)
+                for (int i = 0; i < numberOfProps; i++)
                 {
                     var nameByteLength = reader.ReadInt32();
                     var nameBytes = reader.ReadBytes(nameByteLength);
                     // Names are UTF-16 with a byte length prefix, so the length counts bytes, not
                     // characters.
-                    var zoneName = UnicodeEncoding.Unicode.GetString(nameBytes);
-                    this.propNames.Add(zoneName);
+                    var propName = UnicodeEncoding.Unicode.GetString(nameBytes);
+                    this.propNames.Add(propName);
 
                     var numberOfRanges = reader.ReadInt32();
 
                     for (int j = 0; j < numberOfRanges; j++)
                     {
                         var type = (RALLEREXDeviceType)reader.ReadInt32();
-                        var startIndex = reader.ReadInt32();
-                        var networkId = reader.ReadByte();
-                        var controllerId = reader.ReadInt16();
+                        var network = reader.ReadInt32();
+                        var unit = reader.ReadByte();
+                        var circuitStart = reader.ReadInt16();
                         var channelCountInRange = reader.ReadInt16();
                         // controller id was not valid until network id was also included
-                        if (type != RALLEREXDeviceType.RALLEREX) networkId = 0;
-                        channelRanges.Add(new ChannelRangeClass(type, startIndex, networkId, controllerId, channelCountInRange));
+                        if (type != RALLEREXDeviceType.RALLEREX) unit = 0;
+                        channelRanges.Add(new ChannelRangeClass(type, network, unit, circuitStart, channelCountInRange));
                         // FrameSize is the channel count summed over all ranges of all props, and is
                         // the byte count of each frame.
                         this.FrameSize += channelCountInRange;
