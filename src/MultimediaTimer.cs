@@ -9,10 +9,10 @@ public class MultimediaTimer : IDisposable
 {
     private readonly ILogger? _logger;
     private readonly object _syncLock = new();
-    private EventHandler? _list_of_event_handles;
+    private EventHandler? _elapsedHandlers;
 
     private readonly NativeMethods.TimerCallback _lpTimeProc;
-    private GCHandle _thisGCHandle;
+    private GCHandle _callbackHandle;
 
     private uint _timerId;
 
@@ -25,7 +25,7 @@ public class MultimediaTimer : IDisposable
         _lpTimeProc = OnTimerEvent;
         // The handle keeps the callback delegate alive while native code holds a pointer to it;
         // without it the delegate could be collected and the timer would call freed memory.
-        _thisGCHandle = GCHandle.Alloc(_lpTimeProc);
+        _callbackHandle = GCHandle.Alloc(_lpTimeProc);
     }
 
     public event EventHandler? Elapsed
@@ -36,27 +36,27 @@ public class MultimediaTimer : IDisposable
             // write.
             EventHandler? comparand;
 
-            var list_of_event_handles = _list_of_event_handles;
+            var handlers = _elapsedHandlers;
 
             do
             {
-                comparand = list_of_event_handles;
-                EventHandler? value2 = (EventHandler?)Delegate.Combine(comparand, value);
-                list_of_event_handles = Interlocked.CompareExchange(ref _list_of_event_handles, value2, comparand);
-            } while (list_of_event_handles != comparand);
+                comparand = handlers;
+                EventHandler? combined = (EventHandler?)Delegate.Combine(comparand, value);
+                handlers = Interlocked.CompareExchange(ref _elapsedHandlers, combined, comparand);
+            } while (handlers != comparand);
         }
         remove
         {
             EventHandler? comparand;
 
-            var list_of_event_handles = _list_of_event_handles;
+            var handlers = _elapsedHandlers;
 
             do
             {
-                comparand = list_of_event_handles;
-                var value2 = (EventHandler?)Delegate.Remove(comparand, value);
-                list_of_event_handles = Interlocked.CompareExchange(ref _list_of_event_handles, value2, comparand);
-            } while (list_of_event_handles != comparand);
+                comparand = handlers;
+                var remaining = (EventHandler?)Delegate.Remove(comparand, value);
+                handlers = Interlocked.CompareExchange(ref _elapsedHandlers, remaining, comparand);
+            } while (handlers != comparand);
         }
     }
 
@@ -83,7 +83,7 @@ public class MultimediaTimer : IDisposable
     public void Dispose()
     {
         // Handlers are dropped before stopping, so a tick already in flight raises nothing.
-        _list_of_event_handles = null;
+        _elapsedHandlers = null;
         Dispose(true);
         GC.SuppressFinalize(this);
     }
@@ -99,7 +99,7 @@ public class MultimediaTimer : IDisposable
 
             // Freed in both paths, but only once thanks to the flag; the finalizer path cannot
             // call Stop because the lock object may already be gone.
-            _thisGCHandle.Free();
+            _callbackHandle.Free();
         }
         _disposed = true;
     }
@@ -120,9 +120,7 @@ public class MultimediaTimer : IDisposable
             // A zero resolution asks for the finest timing the system gives; the delegate field is
             // passed, not a fresh method group, so the pointer stays the one pinned above.
             _timerId = NativeMethods.timeSetEvent((uint)Interval, 0, _lpTimeProc, UIntPtr.Zero, (uint)repeatMode);
-            var error = _timerId == 0;
-
-            if (error)
+            if (_timerId == 0)
             {
                 // timeSetEvent returns zero when the timer could not be created, for example with
                 // an interval out of range.
@@ -154,7 +152,7 @@ public class MultimediaTimer : IDisposable
         {
             // Runs on the native timer thread, not the caller's; handlers must marshal to a UI
             // thread themselves.
-            _list_of_event_handles?.Invoke(this, EventArgs.Empty);
+            _elapsedHandlers?.Invoke(this, EventArgs.Empty);
         }
         catch (Exception)
         {
