@@ -68,14 +68,14 @@ namespace ZenriVel.DotNetShared
             return Color.FromArgb(newR, newG, newB);
         }
 
-        private static int CompressChannel(byte b0, byte b1)
+        private static int CompressChannel(byte level0, byte level1)
         {
-            double dfPercent0 = (double)b0;
-            double dfPercent1 = (double)b1;
+            double value0 = level0;
+            double value1 = level1;
 
             // Screen-style combine: a + b - a*b/256. For example, 128 and 128 give 192, and 255
             // and 255 give 255.99, truncated to 255. The result never reaches 256.
-            return (int)(dfPercent0 + dfPercent1 - ((dfPercent0 * dfPercent1) / 256.0));
+            return (int)(value0 + value1 - ((value0 * value1) / 256.0));
         }
 
         public static Color MixCompress(Color c0, Color c1)
@@ -87,9 +87,9 @@ namespace ZenriVel.DotNetShared
 
         public static Color MixMax(Color c0, Color c1)
         {
-            return Color.FromArgb((int)System.Math.Max(c0.R, c1.R),
-                                  (int)System.Math.Max(c0.G, c1.G),
-                                  (int)System.Math.Max(c0.B, c1.B));
+            return Color.FromArgb(System.Math.Max(c0.R, c1.R),
+                                  System.Math.Max(c0.G, c1.G),
+                                  System.Math.Max(c0.B, c1.B));
         }
 
         public static Color MixColors(Color c0, Color c1, MixType mixType, int mixPercent)
@@ -162,11 +162,11 @@ namespace ZenriVel.DotNetShared
         {
             // When a channel of the light color is zero, map its
             // color correction to 1.0 to avoid a divide-by-zero situation.
-            float color_correct_r = ((lightColor.R == 0) ? 1.0f : ((float)Math.Min(effectColor.R, lightColor.R) / (float)lightColor.R));
+            float color_correct_r = ((lightColor.R == 0) ? 1.0f : ((float)Math.Min(effectColor.R, lightColor.R) / lightColor.R));
             // For example, effect (128,255,255) on a red light (255,0,0) gives 0.50 for red and
             // 1.0 for the unlit green and blue, so the light shows at about half brightness.
-            float color_correct_g = ((lightColor.G == 0) ? 1.0f : ((float)Math.Min(effectColor.G, lightColor.G) / (float)lightColor.G));
-            float color_correct_b = ((lightColor.B == 0) ? 1.0f : ((float)Math.Min(effectColor.B, lightColor.B) / (float)lightColor.B));
+            float color_correct_g = ((lightColor.G == 0) ? 1.0f : ((float)Math.Min(effectColor.G, lightColor.G) / lightColor.G));
+            float color_correct_b = ((lightColor.B == 0) ? 1.0f : ((float)Math.Min(effectColor.B, lightColor.B) / lightColor.B));
 
             // Get the smallest color correct factor
             return Math.Min(Math.Min(color_correct_r, color_correct_g), color_correct_b);
