@@ -46,7 +46,7 @@ namespace ZenriVel.DotNetShared
                     var toReturn = new ImageInfo(bytes);
                     var frameClock = TimeSpan.Zero;
 
-                    var o = new SKCodecOptions();
+                    var options = new SKCodecOptions();
                     var lastBitmap = new SKBitmap(new SKImageInfo(codec.Info.Width, codec.Info.Height));
                     for (int i = 0; i < gifFrames.Length; i++)
                     {
@@ -63,12 +63,12 @@ namespace ZenriVel.DotNetShared
                         int milliseconds = gifFrame.Duration <= 10 ? 100 : gifFrame.Duration;
                         frameClock = frameClock.Add(TimeSpan.FromMilliseconds(milliseconds));
 
-                        o.FrameIndex = i;
+                        options.FrameIndex = i;
                         // PriorFrame lets the codec draw each frame on top of the previous one
                         // when the bitmap holds it, after a Keep frame; otherwise it is -1, and the
                         // codec first decodes the frames this one needs itself.
-                        o.PriorFrame = i > 0 && gifFrames[i - 1].DisposalMethod == SKCodecAnimationDisposalMethod.Keep ? i - 1 : -1;
-                        codec.GetPixels(lastBitmap.Info, lastBitmap.GetPixels(), o);
+                        options.PriorFrame = i > 0 && gifFrames[i - 1].DisposalMethod == SKCodecAnimationDisposalMethod.Keep ? i - 1 : -1;
+                        codec.GetPixels(lastBitmap.Info, lastBitmap.GetPixels(), options);
                         toReturn.imageList.Add(new ImageWithDelay(lastBitmap, frameClock));
                         // A Keep disposal starts the next frame from a copy of this one, so the
                         // stored bitmap is not overwritten; otherwise the next frame is decoded
@@ -133,16 +133,16 @@ namespace ZenriVel.DotNetShared
 
         public static ImageInfo LoadXML(XmlReader reader, CancellationToken cancellationToken)
         {
-            using var br = new MemoryStream();
+            using var contentStream = new MemoryStream();
             var buffer = new byte[64 * 1024];
             int len;
             // Reads the base64 element in 64 KB chunks until it returns 0.
             while ((len = reader.ReadElementContentAsBase64(buffer, 0, buffer.Length)) > 0)
             {
-                br.Write(buffer, 0, len);
+                contentStream.Write(buffer, 0, len);
             }
 
-            var picBytes = br.ToArray();
+            var picBytes = contentStream.ToArray();
 
             return LoadBytes(picBytes, cancellationToken);
         }
