@@ -127,16 +127,16 @@ namespace ZenriVel.DotNetShared
             {
                 case RALLEREXDeviceType.RALLEREX:
                     // RALLEREX units must be 1 to 240 and circuits 1 to 512.
-                    if (UnitNumber < 1 || UnitNumber > 240)
+                    if (UnitNumber < NetworkPreferences.MinRALLEREXUnit || UnitNumber > NetworkPreferences.MaxRALLEREXUnit)
                         errorString = "Invalid RALLEREX unit id: " + UnitNumber.ToString("X2");
-                    else if (Circuit < 1 || Circuit > 512)
+                    else if (Circuit < NetworkPreferences.MinRALLEREXCircuit || Circuit > NetworkPreferences.MaxRALLEREXCircuit)
                         errorString = "Invalid circuit number: " + Circuit;
                     break;
                 case RALLEREXDeviceType.DMX:
                     // DMX universes must be 1 to 999 and channels 1 to 512.
-                    if (NetworkNumber < 1 || NetworkNumber > 999)
+                    if (NetworkNumber < NetworkPreferences.MinDMXUniverseNetwork || NetworkNumber > NetworkPreferences.MaxDMXUniverseNetwork)
                         errorString = "Invalid DMX universe: " + NetworkNumber;
-                    else if (Circuit < 1 || Circuit > 512)
+                    else if (Circuit < NetworkPreferences.MinDMXCircuit || Circuit > NetworkPreferences.MaxDMXCircuit)
                         errorString = "Invalid channel number: " + Circuit;
                     break;
             }
