@@ -105,8 +105,8 @@ namespace ZenriVel.DotNetShared
                 return 1;
 
             var result = DeviceType.CompareTo(other.DeviceType);
-            // Type 0 channels stop after the device type, so all of them sort together.
-            if (result != 0 || (int)DeviceType == 0)
+            // None channels stop after the device type, so all of them sort together.
+            if (result != 0 || DeviceType == RALLEREXDeviceType.None)
                 return result;
 
             result = NetworkNumber.CompareTo(other.NetworkNumber);
