@@ -19,8 +19,7 @@ namespace ZenriVel.DotNetShared
 
         public void Set()
         {
-            var tempTcs = tcs;
-            tempTcs.TrySetResult(true);
+            tcs.TrySetResult(true);
         }
 
         public void Reset()
