@@ -21,8 +21,7 @@ public static class PostInstall {
 
     public static string AppVersionPublic {
         get {
-            var temp = AppVersion.Major + "." + AppVersion.Minor + "." + AppVersion.Build;
-            return temp;
+            return AppVersion.Major + "." + AppVersion.Minor + "." + AppVersion.Build;
         }
     }
 
@@ -57,22 +56,22 @@ public static class PostInstall {
         // Runs even after an earlier check failed; every path id must resolve to a non-empty
         // directory, and must exist on disk only when checkPathsExist is set.
         foreach (PathIds pathItem in Enum.GetValues(typeof(PathIds))) {
-            var tempChk = Global.RALLEREXPath.GetDirectory(pathItem);
+            var directory = Global.RALLEREXPath.GetDirectory(pathItem);
 
-            if (string.IsNullOrEmpty(tempChk)) {
+            if (string.IsNullOrEmpty(directory)) {
                 good = false;
                 continue;
             }
 
             if (checkPathsExist) {
-                if (!Directory.Exists(tempChk)) {
+                if (!Directory.Exists(directory)) {
                     good = false;
                 }
             }
         }
 
         if (_logger != null) {
-            _logger.LogInformation("Result (true == up to date): {xZYRDJVfP7SpqZ34DT}");
+            _logger.LogInformation("Result (true == up to date): {UpToDate}");
         }
 
 
