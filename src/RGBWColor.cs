@@ -34,12 +34,11 @@ public struct RGBWColor
     /// <param name="argb">The packed <c>Int32</c>.</param>
     public static RGBWColor FromArgb( int argb )
     {
-        // The lowest byte is blue, the next is green and the third is red, even though the local
-        // names are w and b; alpha is never read.
-        byte w = (byte)( argb & 0xFF );
+        // The lowest byte is blue, the next is green and the third is red; alpha is never read.
+        byte blue = (byte)( argb & 0xFF );
         argb >>= 8;
-        byte b = (byte)( argb & 0xFF );
+        byte green = (byte)( argb & 0xFF );
         argb >>= 8;
-        return new RGBWColor( (byte)( argb & 0xFF ), b, w );
+        return new RGBWColor( (byte)( argb & 0xFF ), green, blue );
     }
 }
