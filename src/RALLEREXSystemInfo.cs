@@ -58,10 +58,10 @@ public class RALLEREXSystemInfo : ISystemInfo, OS.Interfaces.ISystemInfo
 
         try
         {
-            using var win32Os = new ManagementObjectSearcher("Select * from Win32_Processor");
-            using var win32OsResults = win32Os.Get();
-            var os = win32OsResults.Cast<ManagementObject>().First();
-            Win32Arch = Convert.ToString(os["AddressWidth"]);
+            using var win32Cpu = new ManagementObjectSearcher("Select * from Win32_Processor");
+            using var win32CpuResults = win32Cpu.Get();
+            var processor = win32CpuResults.Cast<ManagementObject>().First();
+            Win32Arch = Convert.ToString(processor["AddressWidth"]);
         }
         catch (Exception)
         {
