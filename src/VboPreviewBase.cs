@@ -176,7 +176,7 @@ namespace ZenriVel.DotNetShared
 		/// </summary>
 		public int ColorToRgba32(Color c)
 		{
-			return (int)((int)(c.A << 24) | (int)(c.B << 16) | (int)(c.G << 8) | (int)c.R);
+			return (c.A << 24) | (c.B << 16) | (c.G << 8) | c.R;
 		}
 
 	}
