@@ -129,9 +129,7 @@ namespace ZenriVel.DotNetShared
                 return string.Empty;
 
             // For example, "show.lms" with a SEQUENCES folder of C:\Seq gives C:\Seq\show.lms.
-            string s = Path.Combine(dir, filename);
-
-            return s;
+            return Path.Combine(dir, filename);
         }
 
         public static string SupportedMediaFileFilter()
