@@ -57,7 +57,7 @@ public static class RALLEREXTime
                 centi = Convert.ToInt32(substring);
             }
             // Example: "1:02:03.4" gives ((3600 + 120 + 3) * 100) + 40 = 412340.
-            centiseconds = ((((hours * 60 * 60) + (minutes * 60) + seconds) * 100) + centi);
+            centiseconds = ((((hours * TimeConstants.SecondsOneHour) + (minutes * TimeConstants.SecondsOneMinute) + seconds) * 100) + centi);
         }
         else
         {
