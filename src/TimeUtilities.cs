@@ -215,7 +215,7 @@ public static class TimeUtilities
         if (!daysOfWeek.Any()) return Resources.NoDays;
         
         // Duplicates count once for this check but are listed as given below.
-        if (daysOfWeek.Distinct().Count() == 7)
+        if (daysOfWeek.Distinct().Count() == TimeConstants.DaysPerWeek)
             return Resources.EveryDay; // Every day of the week. Don't get cute
         
         var daysAsStrings = daysOfWeek.Select(d => culture.DateTimeFormat.GetAbbreviatedDayName(d));
