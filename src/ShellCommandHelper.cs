@@ -16,20 +16,20 @@ public static class ShellCommandHelper
 
         DateTime now = DateTime.Now;
 
-        int ccl = cmd.Length;
+        int cmdLength = cmd.Length;
         string newStr = string.Empty;
 
         int strPtr = 0;
-        while( strPtr < ccl )
+        while( strPtr < cmdLength )
         {
             // The "%" search uses CurrentCulture instead of ordinal comparison.
             int ptrPctSign = cmd.IndexOf( "%", strPtr, StringComparison.CurrentCulture );
             // A "%" at the very end of the command cannot start a token, so the rest of the
             // command is copied as it is.
-            if( ptrPctSign < 0 || ptrPctSign == ( ccl - 1 ) )
+            if( ptrPctSign < 0 || ptrPctSign == ( cmdLength - 1 ) )
             {
                 newStr += cmd[ strPtr.. ];
-                strPtr = ccl;
+                strPtr = cmdLength;
             }
             else if( ptrPctSign != strPtr )
             {
@@ -46,7 +46,7 @@ public static class ShellCommandHelper
                     // A "%" with no closing "%" is not a token, so everything from it to the end
                     // is copied unchanged.
                     newStr += cmd[ strPtr.. ];
-                    strPtr = ccl;
+                    strPtr = cmdLength;
                 }
                 else
                 {
