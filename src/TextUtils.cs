@@ -28,23 +28,23 @@ namespace ZenriVel.DotNetShared
 
             String[] words = text.Split(' ');
 
-            string sb = String.Empty;
+            string line = String.Empty;
             foreach (string word in words)
             {
-                // sb always ends with the space that will separate it from word, so this is the
+                // line always ends with the space that will separate it from word, so this is the
                 // length the line would have. With a maximum of 5, "ab " + "cd" is 5 and stays on
                 // one line.
-                if ((sb + word).Length > maxCharLength && sb.Trim().Length > 0)
+                if ((line + word).Length > maxCharLength && line.Trim().Length > 0)
                 {
-                    result.Add(sb.Trim());
-                    sb = String.Empty;
+                    result.Add(line.Trim());
+                    line = String.Empty;
                 }
-                sb = sb + word + ' ';
+                line = line + word + ' ';
             }
             // Trimming here keeps empty or all-space text from adding a blank line; such text
             // returns an empty list.
-            if (sb.Trim().Length > 0)
-                result.Add(sb.Trim());
+            if (line.Trim().Length > 0)
+                result.Add(line.Trim());
 
             return result;
         }
