@@ -124,7 +124,7 @@ namespace ZenriVel.DotNetShared
 		{
 		}
 
-		public virtual void ReadXmlCollections(XmlReader writer)
+		public virtual void ReadXmlCollections(XmlReader reader)
 		{
 		}
 
@@ -339,10 +339,10 @@ namespace ZenriVel.DotNetShared
 		public T ReturnNewXmlObject(XmlReader reader)
 		{
 			reader.MoveToContent();
-			var Newid = reader.GetAttribute("id");
-			var newObject = (T)Activator.CreateInstance(typeof(T), new object[] { Newid });
+			var newId = reader.GetAttribute("id");
+			var newObject = (T)Activator.CreateInstance(typeof(T), new object[] { newId });
 			newObject.ReadXmlAttributes(reader);
-			dic.Add(Newid, newObject);
+			dic.Add(newId, newObject);
 			return newObject;
 		}
 
