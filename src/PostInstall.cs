@@ -71,7 +71,7 @@ public static class PostInstall {
         }
 
         if (_logger != null) {
-            _logger.LogInformation("Result (true == up to date): {UpToDate}");
+            _logger.LogInformation("Result (true == up to date): {UpToDate}", good);
         }
 
 
