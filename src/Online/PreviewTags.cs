@@ -29,8 +29,7 @@ namespace ZenriVel.DotNetShared.Online {
         public async Task DownloadDataAsync() {
 
             // Milliseconds of the clock, appended as a query value so each request URL differs.
-            var currentSecond = System.DateTime.Now.Millisecond;
-            var currentSecondText = currentSecond.ToString();
+            var cacheBust = System.DateTime.Now.Millisecond.ToString();
             var fullUrl = OnlineClient.UrlCombine(Global.RALLEREXPath.RALLEREXServer, "Hacks/preview.txt");
             var offlinePath = Global.RALLEREXPath.GetOfflinePath(fullUrl);
 
@@ -42,17 +41,17 @@ namespace ZenriVel.DotNetShared.Online {
             }
 
             await OnlineClient.Instance.DownloadToDiskAsync(Global.LogFactory.CreateLogger<PreviewTags>(), fullUrl + "?i=" +
-                                                            currentSecondText, offlinePath, cacheHours: 72);
+                                                            cacheBust, offlinePath, cacheHours: 72);
 
             // Each line is trimmed; blank lines and lines over 99 characters are skipped, and at
             // most 9999 tags are kept.
             if (File.Exists(offlinePath)) {
-                foreach (var tempLoopVariable in File.ReadLines(offlinePath)) {
-                    var tempTag = tempLoopVariable.Trim();
-                    if (tempTag.Length > 0) {
-                        if (tempTag.Length <= 99) {
+                foreach (var line in File.ReadLines(offlinePath)) {
+                    var tag = line.Trim();
+                    if (tag.Length > 0) {
+                        if (tag.Length <= 99) {
                             if (_tags.Count < 9999) {
-                                _tags.Add(tempTag);
+                                _tags.Add(tag);
                             }
                         }
                     }
