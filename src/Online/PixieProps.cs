@@ -69,13 +69,13 @@ public class PixieProps
             {
                 Logger.LogError(ex, "File: {FileName}", fullPath);
 
-                int num = 1;
+                int lineNumber = 1;
                 // LineNumber is 1-based, so this logs every line up to and including the failing
                 // one, plus one line after it.
                 foreach (var line in File.ReadLines(fullPath).Take(ex.LineNumber + 1))
                 {
-                    Logger.LogDebug("  Line {Number}: {Content}", num, line);
-                    num++;
+                    Logger.LogDebug("  Line {Number}: {Content}", lineNumber, line);
+                    lineNumber++;
                 }
             }
             catch (Exception)

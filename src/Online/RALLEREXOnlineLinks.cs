@@ -86,13 +86,13 @@ namespace ZenriVel.DotNetShared.Online
                     try
                     {
                         this.logger.LogError(ex, "File: {FileName}", offlineFile);
-                        var lnum = 1;
+                        var lineNumber = 1;
                         // Logs lines up to one past the reported failing line. A failure while
                         // logging is swallowed, so the method still returns with no links.
                         foreach (string line in File.ReadLines(offlineFile).Take(ex.LineNumber + 1))
                         {
-                            this.logger.LogDebug("  Line {Number}: {Content}", lnum, line);
-                            lnum++;
+                            this.logger.LogDebug("  Line {Number}: {Content}", lineNumber, line);
+                            lineNumber++;
                         }
                     }
                     catch (Exception)
