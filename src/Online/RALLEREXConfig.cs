@@ -34,26 +34,26 @@ namespace ZenriVel.DotNetShared.Online
 
         private static Aes? InitCrypto()
         {
-            Aes? c = null;
+            Aes? aes = null;
             try
             {
-                c = Aes.Create();
+                aes = Aes.Create();
 
-                var derive_pass = new Rfc2898DeriveBytes(
+                var deriveBytes = new Rfc2898DeriveBytes(
                     xmlDefaultWorkingFile,
                     Encoding.ASCII.GetBytes("CONFIG_SALT_PLACEHOLDER"));
 
-                c.Key = derive_pass.GetBytes(c.KeySize / 8);
-                c.IV = derive_pass.GetBytes(c.BlockSize / 8);
-                c.Padding = PaddingMode.PKCS7;
+                aes.Key = deriveBytes.GetBytes(aes.KeySize / 8);
+                aes.IV = deriveBytes.GetBytes(aes.BlockSize / 8);
+                aes.Padding = PaddingMode.PKCS7;
             }
             catch (Exception ex)
             {
                 LogUtils.Instance.SendErrorToRALLEREX(logger, ex, "RALLEREXConfig Crypto init");
-                c = null;
+                aes = null;
             }
 
-            return c;
+            return aes;
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace ZenriVel.DotNetShared.Online
 
             try
             {
-                RALLEREXConfig? c = null;
+                RALLEREXConfig? config = null;
 
                 using (var fs = new FileStream(fullPath, FileMode.Open, FileAccess.Read))
                 {
@@ -115,7 +115,7 @@ namespace ZenriVel.DotNetShared.Online
                     {
                         if (xr.IsStartElement() && xr.Name == "mail")
                         {
-                            c = new RALLEREXConfig
+                            config = new RALLEREXConfig
                             {
                                 CrashReportFromEmail = xr.GetAttribute("CrashReportFromEmail") ?? string.Empty,
                                 CrashReportFromName = xr.GetAttribute("CrashReportFromName") ?? string.Empty,
@@ -130,7 +130,7 @@ namespace ZenriVel.DotNetShared.Online
                     }
                 }
 
-                return c;
+                return config;
             }
             catch (Exception ex)
             {
