@@ -31,16 +31,16 @@ namespace System.Linq
         public static int ItemAndIndexOf<TSource>(this IEnumerable<TSource> source, Func<TSource, bool> predicate, out TSource item)
         {
             // Counts positions so the index matches the order the sequence is enumerated in.
-            var foo=0;
+            var index=0;
             foreach (var s in source)
             {
                 if (predicate(s))
                 {
                     item = s;
-                    return foo;
+                    return index;
                 }
 
-                foo++;
+                index++;
             }
 
             // Not found gives -1 and the default value, so a default-valued match and no match
