@@ -129,7 +129,7 @@ namespace ZenriVel.DotNetShared.Timecode
                 else
                 {
                     // NEW: track period
-                    var SampleCount = _periodCounter + _spikeCounter;
+                    var sampleCount = _periodCounter + _spikeCounter;
                     // A run is Unknown if it had more than 3 neutral samples, or if its length
                     // falls outside the min/max limits. Otherwise the neutral threshold splits it
                     // into short or long.
@@ -140,7 +140,7 @@ namespace ZenriVel.DotNetShared.Timecode
                             : PeriodType.LongPeriod;
                     // The stored sample count includes neutral samples, so summing counts gives
                     // the elapsed samples.
-                    _periodList.Add(new PeriodData(period, SampleCount));
+                    _periodList.Add(new PeriodData(period, sampleCount));
 
                     // reset
                     _spikeCounter = 0;
