@@ -1,4 +1,3 @@
-using ZenriVel.DotNetShared.TreeViewAdvModel;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 
@@ -141,8 +140,7 @@ public class ModelNode
         node.Model = null;
         foreach (ModelNode child in Nodes)
         {
-            ModelNode? clone = child.Clone();
-            node.Nodes.Add(clone);
+            node.Nodes.Add(child.Clone());
         }
         return node;
     }
