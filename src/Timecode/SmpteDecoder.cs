@@ -128,7 +128,7 @@ namespace ZenriVel.DotNetShared.Timecode
                 }
                 else
                 {
-                    // NEW: track period
+                    // track period
                     var sampleCount = _periodCounter + _spikeCounter;
                     // A run is Unknown if it had more than 3 neutral samples, or if its length
                     // falls outside the min/max limits. Otherwise the neutral threshold splits it
