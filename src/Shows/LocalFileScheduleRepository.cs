@@ -36,18 +36,18 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		}
 		// Entry ids must be unique across all shows. A repeated id gets a new Guid in memory, and
 		// that is saved on the next write.
-		HashSet<Guid> hashSet = new HashSet<Guid>();
+		HashSet<Guid> entryIds = new HashSet<Guid>();
 		foreach (ZenriVel.DotNetShared.Shows.Internal.Show show in settingsFile.Settings.Shows)
 		{
 			foreach (ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry scheduleEntry in show.ScheduleEntries)
 			{
-				if (!hashSet.Add(scheduleEntry.Id))
+				if (!entryIds.Add(scheduleEntry.Id))
 				{
 					scheduleEntry.Id = Guid.NewGuid();
 				}
 			}
 		}
-		this.log.LogInfo("Scheduler", "Schedule loaded");
+		this.log.LogInfo(LogSource, "Schedule loaded");
 	}
 
 	public IList<ScheduledShow> GetScheduledShows()
@@ -90,19 +90,19 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 			}
 		}
 		// The stored copy of the same show is left out, so an edit is not compared with itself.
-		List<ScheduledShow> list = (from s in GetScheduledShows()
+		List<ScheduledShow> otherShows = (from s in GetScheduledShows()
 			where s.Show.Id != newShow.Show.Id && s.IsActive
 			select s).ToList();
-		foreach (ScheduleEntry scheduleEntry in newShow.ScheduleEntries)
+		foreach (ScheduleEntry newEntry in newShow.ScheduleEntries)
 		{
-			foreach (ScheduledShow item in list)
+			foreach (ScheduledShow otherShow in otherShows)
 			{
-				foreach (ScheduleEntry scheduleEntry2 in item.ScheduleEntries)
+				foreach (ScheduleEntry otherEntry in otherShow.ScheduleEntries)
 				{
-					ScheduleOverlap overlap = scheduleEntry.GetOverlap(scheduleEntry2, currentDate, geoLocation);
+					ScheduleOverlap overlap = newEntry.GetOverlap(otherEntry, currentDate, geoLocation);
 					if (overlap != null)
 					{
-						return new ScheduleConflict(newShow.Show, scheduleEntry, item.Show, scheduleEntry2, overlap);
+						return new ScheduleConflict(newShow.Show, newEntry, otherShow.Show, otherEntry, overlap);
 					}
 				}
 			}
@@ -112,21 +112,21 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 
 	public void AddOrUpdateShow(ScheduledShow show)
 	{
-		List<ScheduledShow> list = new List<ScheduledShow>();
-		List<ScheduledShow> list2 = new List<ScheduledShow>();
+		List<ScheduledShow> addedShows = new List<ScheduledShow>();
+		List<ScheduledShow> updatedShows = new List<ScheduledShow>();
 		lock (settingsLock)
 		{
 			// A matching id is an update; any other id is an add. On an update, fields not copied
 			// here are kept as stored.
-			ZenriVel.DotNetShared.Shows.Internal.Show show2 = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == show.Show.Id);
-			if (show2 != null)
+			ZenriVel.DotNetShared.Shows.Internal.Show storedShow = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == show.Show.Id);
+			if (storedShow != null)
 			{
-				show2.Name = show.Show.Name;
-				show2.Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.PathIds.Sequences);
-				show2.IsActive = show.IsActive;
-				show2.LastModified = show.LastModified;
-				show2.ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList();
-				list2.Add(show);
+				storedShow.Name = show.Show.Name;
+				storedShow.Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.PathIds.Sequences);
+				storedShow.IsActive = show.IsActive;
+				storedShow.LastModified = show.LastModified;
+				storedShow.ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList();
+				updatedShows.Add(show);
 			}
 			else
 			{
@@ -139,49 +139,49 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 					Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.PathIds.Sequences),
 					ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList()
 				});
-				list.Add(show);
+				addedShows.Add(show);
 			}
 			// A failed save is only logged, so the events still fire and memory can differ from
 			// disk.
-			if (list2.Any() || list.Any())
+			if (updatedShows.Any() || addedShows.Any())
 			{
 				SaveSettings();
 			}
 		}
-		if (list2.Any())
+		if (updatedShows.Any())
 		{
-			this.ShowsUpdated?.Invoke(this, new ScheduledShowChangeEventArgs(list2));
+			this.ShowsUpdated?.Invoke(this, new ScheduledShowChangeEventArgs(updatedShows));
 		}
-		if (list.Any())
+		if (addedShows.Any())
 		{
-			this.ShowsAdded?.Invoke(this, new ScheduledShowChangeEventArgs(list));
+			this.ShowsAdded?.Invoke(this, new ScheduledShowChangeEventArgs(addedShows));
 		}
 	}
 
 	public void RemoveShows(IEnumerable<Guid> showIds)
 	{
-		List<ScheduledShow> list = new List<ScheduledShow>();
+		List<ScheduledShow> removedShows = new List<ScheduledShow>();
 		lock (settingsLock)
 		{
 			foreach (Guid showId in showIds)
 			{
 				// Unknown ids are skipped without error. Events report the removed shows as they
 				// were stored.
-				ZenriVel.DotNetShared.Shows.Internal.Show show = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == showId);
-				if (show != null)
+				ZenriVel.DotNetShared.Shows.Internal.Show storedShow = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == showId);
+				if (storedShow != null)
 				{
-					settingsFile.Settings.Shows.Remove(show);
-					list.Add(CreateScheduledShow(show));
+					settingsFile.Settings.Shows.Remove(storedShow);
+					removedShows.Add(CreateScheduledShow(storedShow));
 				}
 			}
-			if (list.Any())
+			if (removedShows.Any())
 			{
 				SaveSettings();
 			}
 		}
-		if (list.Any())
+		if (removedShows.Any())
 		{
-			this.ShowsRemoved?.Invoke(this, new ScheduledShowChangeEventArgs(list));
+			this.ShowsRemoved?.Invoke(this, new ScheduledShowChangeEventArgs(removedShows));
 		}
 	}
 
@@ -191,9 +191,9 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		{
 			settingsFile.Save();
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
-			log.LogError("Scheduler", "Show schedule settings could not be saved.", arg);
+			log.LogError(LogSource, "Show schedule settings could not be saved.", ex);
 		}
 	}
 
@@ -234,12 +234,10 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 
 	private static ScheduleEntry CreateScheduledEntry(ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry entry)
 	{
-		Guid id = entry.Id;
 		DateOnly? startDate;
 		if (!entry.StartDate.HasValue)
 		{
-			DateOnly? dateOnly = null;
-			startDate = dateOnly;
+			startDate = null;
 		}
 		else
 		{
@@ -248,8 +246,7 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		DateOnly? endDate;
 		if (!entry.EndDate.HasValue)
 		{
-			DateOnly? dateOnly = null;
-			endDate = dateOnly;
+			endDate = null;
 		}
 		else
 		{
@@ -257,40 +254,40 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		}
 		// TimeOnly cannot hold 24:00 or more, so an end time of a whole day or longer is stored as
 		// TimeOnly.MaxValue, just before midnight.
-		return new ScheduleEntry(id, startDate, endDate, entry.StartTimeType, entry.StartTimeOffset, TimeOnly.FromTimeSpan(entry.StartTime), entry.EndTimeType, entry.EndTimeOffset, (entry.EndTime.TotalDays < 1.0) ? TimeOnly.FromTimeSpan(entry.EndTime) : TimeOnly.MaxValue, GetDaysOfWeek(entry));
+		return new ScheduleEntry(entry.Id, startDate, endDate, entry.StartTimeType, entry.StartTimeOffset, TimeOnly.FromTimeSpan(entry.StartTime), entry.EndTimeType, entry.EndTimeOffset, (entry.EndTime.TotalDays < 1.0) ? TimeOnly.FromTimeSpan(entry.EndTime) : TimeOnly.MaxValue, GetDaysOfWeek(entry));
 	}
 
 	private static HashSet<DayOfWeek> GetDaysOfWeek(ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry entry)
 	{
-		HashSet<DayOfWeek> hashSet = new HashSet<DayOfWeek>();
+		HashSet<DayOfWeek> daysOfWeek = new HashSet<DayOfWeek>();
 		if (entry.Sunday)
 		{
-			hashSet.Add(DayOfWeek.Sunday);
+			daysOfWeek.Add(DayOfWeek.Sunday);
 		}
 		if (entry.Monday)
 		{
-			hashSet.Add(DayOfWeek.Monday);
+			daysOfWeek.Add(DayOfWeek.Monday);
 		}
 		if (entry.Tuesday)
 		{
-			hashSet.Add(DayOfWeek.Tuesday);
+			daysOfWeek.Add(DayOfWeek.Tuesday);
 		}
 		if (entry.Wednesday)
 		{
-			hashSet.Add(DayOfWeek.Wednesday);
+			daysOfWeek.Add(DayOfWeek.Wednesday);
 		}
 		if (entry.Thursday)
 		{
-			hashSet.Add(DayOfWeek.Thursday);
+			daysOfWeek.Add(DayOfWeek.Thursday);
 		}
 		if (entry.Friday)
 		{
-			hashSet.Add(DayOfWeek.Friday);
+			daysOfWeek.Add(DayOfWeek.Friday);
 		}
 		if (entry.Saturday)
 		{
-			hashSet.Add(DayOfWeek.Saturday);
+			daysOfWeek.Add(DayOfWeek.Saturday);
 		}
-		return hashSet;
+		return daysOfWeek;
 	}
 }
