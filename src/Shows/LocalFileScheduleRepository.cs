@@ -9,13 +9,13 @@ namespace ZenriVel.DotNetShared.Shows;
 /// Keeps shows in a JSON settings file. Reads and writes hold settingsLock. Events are raised after
 /// the lock is released.
 /// </summary>
-public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IScheduleRepository
+public sealed class LocalFileScheduleRepository : IScheduleRepository
 {
 	private const string LogSource = "Scheduler";
 
 	private readonly Log log;
 
-	private readonly JsonSettingsManager<ZenriVel.DotNetShared.Shows.Internal.ShowScheduleSettings> settingsFile;
+	private readonly JsonSettingsManager<Internal.ShowScheduleSettings> settingsFile;
 
 	private readonly object settingsLock = new object();
 
@@ -28,7 +28,7 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 	public LocalFileScheduleRepository(Log log, string scheduleFilepath)
 	{
 		this.log = log;
-		settingsFile = ((!string.IsNullOrEmpty(scheduleFilepath)) ? new JsonSettingsManager<ZenriVel.DotNetShared.Shows.Internal.ShowScheduleSettings>(scheduleFilepath) : new JsonSettingsManager<ZenriVel.DotNetShared.Shows.Internal.ShowScheduleSettings>());
+		settingsFile = ((!string.IsNullOrEmpty(scheduleFilepath)) ? new JsonSettingsManager<Internal.ShowScheduleSettings>(scheduleFilepath) : new JsonSettingsManager<Internal.ShowScheduleSettings>());
 		// Migration runs only when no settings file exists yet.
 		if (!File.Exists(settingsFile.Filepath))
 		{
@@ -37,9 +37,9 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		// Entry ids must be unique across all shows. A repeated id gets a new Guid in memory, and
 		// that is saved on the next write.
 		HashSet<Guid> entryIds = new HashSet<Guid>();
-		foreach (ZenriVel.DotNetShared.Shows.Internal.Show show in settingsFile.Settings.Shows)
+		foreach (Internal.Show show in settingsFile.Settings.Shows)
 		{
-			foreach (ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry scheduleEntry in show.ScheduleEntries)
+			foreach (Internal.ScheduleEntry scheduleEntry in show.ScheduleEntries)
 			{
 				if (!entryIds.Add(scheduleEntry.Id))
 				{
@@ -118,11 +118,11 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		{
 			// A matching id is an update; any other id is an add. On an update, fields not copied
 			// here are kept as stored.
-			ZenriVel.DotNetShared.Shows.Internal.Show storedShow = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == show.Show.Id);
+			Internal.Show storedShow = settingsFile.Settings.Shows.FirstOrDefault(s => s.Id == show.Show.Id);
 			if (storedShow != null)
 			{
 				storedShow.Name = show.Show.Name;
-				storedShow.Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.PathIds.Sequences);
+				storedShow.Filepath = Global.RALLEREXPath.MakeRelative(show.Show.Filepath, PathIds.Sequences);
 				storedShow.IsActive = show.IsActive;
 				storedShow.LastModified = show.LastModified;
 				storedShow.ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList();
@@ -130,13 +130,13 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 			}
 			else
 			{
-				settingsFile.Settings.Shows.Add(new ZenriVel.DotNetShared.Shows.Internal.Show
+				settingsFile.Settings.Shows.Add(new Internal.Show
 				{
 					Id = show.Show.Id,
 					IsActive = show.IsActive,
 					LastModified = show.LastModified,
 					Name = show.Show.Name,
-					Filepath = ZenriVel.DotNetShared.Global.RALLEREXPath.MakeRelative(show.Show.Filepath, ZenriVel.DotNetShared.PathIds.Sequences),
+					Filepath = Global.RALLEREXPath.MakeRelative(show.Show.Filepath, PathIds.Sequences),
 					ScheduleEntries = show.ScheduleEntries.Select(CreateScheduledEntry).ToList()
 				});
 				addedShows.Add(show);
@@ -167,7 +167,7 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 			{
 				// Unknown ids are skipped without error. Events report the removed shows as they
 				// were stored.
-				ZenriVel.DotNetShared.Shows.Internal.Show storedShow = settingsFile.Settings.Shows.FirstOrDefault((ZenriVel.DotNetShared.Shows.Internal.Show s) => s.Id == showId);
+				Internal.Show storedShow = settingsFile.Settings.Shows.FirstOrDefault(s => s.Id == showId);
 				if (storedShow != null)
 				{
 					settingsFile.Settings.Shows.Remove(storedShow);
@@ -197,21 +197,21 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		}
 	}
 
-	private static ScheduledShow CreateScheduledShow(ZenriVel.DotNetShared.Shows.Internal.Show showData)
+	private static ScheduledShow CreateScheduledShow(Internal.Show showData)
 	{
-		return new ScheduledShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.PathIds.Sequences)), showData.IsActive, showData.LastModified, showData.ScheduleEntries.Select(CreateScheduledEntry).ToList());
+		return new ScheduledShow(new ShowInfo(showData.Id, showData.Name, Global.RALLEREXPath.ResolveFilePath(showData.Filepath, PathIds.Sequences)), showData.IsActive, showData.LastModified, showData.ScheduleEntries.Select(CreateScheduledEntry).ToList());
 	}
 
-	private static OnDemandShow CreateOnDemandShow(ZenriVel.DotNetShared.Shows.Internal.Show showData)
+	private static OnDemandShow CreateOnDemandShow(Internal.Show showData)
 	{
 		// Reads LastOnDemandOptions directly, so it is expected to be non-null for every stored
 		// show.
-		return new OnDemandShow(new ShowInfo(showData.Id, showData.Name, ZenriVel.DotNetShared.Global.RALLEREXPath.ResolveFilePath(showData.Filepath, ZenriVel.DotNetShared.PathIds.Sequences)), new OnDemandShowOptions(showData.LastOnDemandOptions.StartTime, showData.LastOnDemandOptions.EndTime));
+		return new OnDemandShow(new ShowInfo(showData.Id, showData.Name, Global.RALLEREXPath.ResolveFilePath(showData.Filepath, PathIds.Sequences)), new OnDemandShowOptions(showData.LastOnDemandOptions.StartTime, showData.LastOnDemandOptions.EndTime));
 	}
 
-	private static ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry CreateScheduledEntry(ScheduleEntry entry)
+	private static Internal.ScheduleEntry CreateScheduledEntry(ScheduleEntry entry)
 	{
-		return new ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry
+		return new Internal.ScheduleEntry
 		{
 			Id = entry.Id,
 			StartDate = entry.StartDate.ToDateTime(TimeOnly.MinValue, DateTimeKind.Local),
@@ -232,7 +232,7 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		};
 	}
 
-	private static ScheduleEntry CreateScheduledEntry(ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry entry)
+	private static ScheduleEntry CreateScheduledEntry(Internal.ScheduleEntry entry)
 	{
 		DateOnly? startDate;
 		if (!entry.StartDate.HasValue)
@@ -257,7 +257,7 @@ public sealed class LocalFileScheduleRepository : ZenriVel.DotNetShared.Shows.IS
 		return new ScheduleEntry(entry.Id, startDate, endDate, entry.StartTimeType, entry.StartTimeOffset, TimeOnly.FromTimeSpan(entry.StartTime), entry.EndTimeType, entry.EndTimeOffset, (entry.EndTime.TotalDays < 1.0) ? TimeOnly.FromTimeSpan(entry.EndTime) : TimeOnly.MaxValue, GetDaysOfWeek(entry));
 	}
 
-	private static HashSet<DayOfWeek> GetDaysOfWeek(ZenriVel.DotNetShared.Shows.Internal.ScheduleEntry entry)
+	private static HashSet<DayOfWeek> GetDaysOfWeek(Internal.ScheduleEntry entry)
 	{
 		HashSet<DayOfWeek> daysOfWeek = new HashSet<DayOfWeek>();
 		if (entry.Sunday)

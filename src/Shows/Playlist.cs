@@ -9,7 +9,7 @@ namespace ZenriVel.DotNetShared.Shows;
 /// A playlist is either animation or musical. Setters for the type-specific fields do nothing
 /// unless PlaylistType already matches, so PlaylistType must be set before them.
 /// </summary>
-public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
+public class Playlist : IPlaylist
 {
 	public enum PLAYLIST_TYPE
 	{
@@ -159,7 +159,7 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 		ShuffleWithReplacement = other.ShuffleWithReplacement;
 	}
 
-	public static ZenriVel.DotNetShared.Shows.IPlaylist CreateAnimation(ANIMATION_TYPE animationType)
+	public static IPlaylist CreateAnimation(ANIMATION_TYPE animationType)
 	{
 		Playlist playlist = new Playlist();
 		playlist.PlaylistType = PLAYLIST_TYPE.PT_ANIMATION;
@@ -167,7 +167,7 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 		return playlist;
 	}
 
-	public static ZenriVel.DotNetShared.Shows.IPlaylist CreateMusical(MUSICAL_TYPE musicalType)
+	public static IPlaylist CreateMusical(MUSICAL_TYPE musicalType)
 	{
 		Playlist playlist = new Playlist();
 		playlist.PlaylistType = PLAYLIST_TYPE.PT_MUSICAL;
@@ -186,9 +186,9 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 			Serialize.LongToText((int)MusicalType),
 			Serialize.LongToText((int)PlaylistType),
 			Serialize.LongToText((int)Delay.TotalSeconds),
-			global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathToText(Cleanup?.Filename ?? string.Empty, ZenriVel.DotNetShared.PathIds.Sequences),
+			Global.RALLEREXPath.FilepathToText(Cleanup?.Filename ?? string.Empty, PathIds.Sequences),
 			(Filenames.Count == 0) ? string.Empty : Serialize.ListToText(from s in Filenames
-				select global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathToText(s.Filename, ZenriVel.DotNetShared.PathIds.Sequences)),
+				select Global.RALLEREXPath.FilepathToText(s.Filename, PathIds.Sequences)),
 			Serialize.BooleanToText(LightsOffAtEnd),
 			Serialize.BooleanToText(ShuffleAllowsBackToBack),
 			Serialize.BooleanToText(ShuffleWithReplacement),
@@ -208,7 +208,7 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 		// shorter texts can still be read.
 		if (list.Count < 6)
 		{
-			throw new global::System.FormatException("Unexpected number of fields in serialized playlist: " + list.Count);
+			throw new FormatException("Unexpected number of fields in serialized playlist: " + list.Count);
 		}
 		// PlaylistType is set before the sub-types, as a change of type resets them to defaults
 		// and the sub-type setters drop values that do not fit the type. Delay is read after the
@@ -221,11 +221,11 @@ public class Playlist : ZenriVel.DotNetShared.Shows.IPlaylist
 		Delay = TimeSpan.FromSeconds((int)Serialize.LongFromText(list[3]));
 		// Cleanup is always created here, even when the text has an empty path, so index 10 can
 		// set its timecode.
-		Cleanup = new FilenameTimecode(global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathFromText(list[4], ZenriVel.DotNetShared.PathIds.Sequences));
+		Cleanup = new FilenameTimecode(Global.RALLEREXPath.FilepathFromText(list[4], PathIds.Sequences));
 		List<string> filenames = Serialize.ListFromText(list[5]);
 		foreach (string text2 in filenames)
 		{
-			string filename = global::ZenriVel.DotNetShared.Global.RALLEREXPath.FilepathFromText(text2, ZenriVel.DotNetShared.PathIds.Sequences);
+			string filename = Global.RALLEREXPath.FilepathFromText(text2, PathIds.Sequences);
 			Filenames.Add(new FilenameTimecode(filename));
 		}
 		if (list.Count > 6)
