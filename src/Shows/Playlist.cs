@@ -203,53 +203,52 @@ public class Playlist : IPlaylist
 	/// </summary>
 	public void FromText(string text)
 	{
-		List<string> list = Serialize.ListFromText(text);
+		List<string> fields = Serialize.ListFromText(text);
 		// The first six fields are required. Fields from index 6 on are optional, so older,
 		// shorter texts can still be read.
-		if (list.Count < 6)
+		if (fields.Count < 6)
 		{
-			throw new FormatException("Unexpected number of fields in serialized playlist: " + list.Count);
+			throw new FormatException("Unexpected number of fields in serialized playlist: " + fields.Count);
 		}
 		// PlaylistType is set before the sub-types, as a change of type resets them to defaults
 		// and the sub-type setters drop values that do not fit the type. Delay is read after the
 		// type so that it is accepted.
-		PlaylistType = (PLAYLIST_TYPE)Serialize.LongFromText(list[2]);
-		AnimationType = (ANIMATION_TYPE)Serialize.LongFromText(list[0]);
-		MusicalType = (MUSICAL_TYPE)Serialize.LongFromText(list[1]);
+		PlaylistType = (PLAYLIST_TYPE)Serialize.LongFromText(fields[2]);
+		AnimationType = (ANIMATION_TYPE)Serialize.LongFromText(fields[0]);
+		MusicalType = (MUSICAL_TYPE)Serialize.LongFromText(fields[1]);
 		// Delay is stored as whole seconds. 2.7 s is written as 2, so fractions are lost on a
 		// round trip.
-		Delay = TimeSpan.FromSeconds((int)Serialize.LongFromText(list[3]));
+		Delay = TimeSpan.FromSeconds((int)Serialize.LongFromText(fields[3]));
 		// Cleanup is always created here, even when the text has an empty path, so index 10 can
 		// set its timecode.
-		Cleanup = new FilenameTimecode(Global.RALLEREXPath.FilepathFromText(list[4], PathIds.Sequences));
-		List<string> filenames = Serialize.ListFromText(list[5]);
-		foreach (string text2 in filenames)
+		Cleanup = new FilenameTimecode(Global.RALLEREXPath.FilepathFromText(fields[4], PathIds.Sequences));
+		List<string> filenames = Serialize.ListFromText(fields[5]);
+		foreach (string filenameText in filenames)
 		{
-			string filename = Global.RALLEREXPath.FilepathFromText(text2, PathIds.Sequences);
+			string filename = Global.RALLEREXPath.FilepathFromText(filenameText, PathIds.Sequences);
 			Filenames.Add(new FilenameTimecode(filename));
 		}
-		if (list.Count > 6)
+		if (fields.Count > 6)
 		{
-			LightsOffAtEnd = Serialize.BooleanFromText(list[6]);
+			LightsOffAtEnd = Serialize.BooleanFromText(fields[6]);
 		}
 		// A missing field defaults to true, not false.
-		ShuffleAllowsBackToBack = list.Count <= 7 || Serialize.BooleanFromText(list[7]);
-		ShuffleWithReplacement = list.Count <= 8 || Serialize.BooleanFromText(list[8]);
-		if (list.Count > 9)
+		ShuffleAllowsBackToBack = fields.Count <= 7 || Serialize.BooleanFromText(fields[7]);
+		ShuffleWithReplacement = fields.Count <= 8 || Serialize.BooleanFromText(fields[8]);
+		if (fields.Count > 9)
 		{
-			List<string> list2 = Serialize.ListFromText(list[9]);
+			List<string> timecodes = Serialize.ListFromText(fields[9]);
 			// Timecodes pair with filenames by position. Extra entries on either side are ignored,
 			// and unmatched files keep TimeSpan.Zero.
-			int num = Math.Min(Filenames.Count, list2.Count);
-			for (int i = 0; i < num; i++)
+			int pairedCount = Math.Min(Filenames.Count, timecodes.Count);
+			for (int i = 0; i < pairedCount; i++)
 			{
-				TimeSpan timecode = XmlConvert.ToTimeSpan(list2[i]);
-				Filenames[i].Timecode = timecode;
+				Filenames[i].Timecode = XmlConvert.ToTimeSpan(timecodes[i]);
 			}
 		}
-		if (list.Count > 10)
+		if (fields.Count > 10)
 		{
-			Cleanup.Timecode = XmlConvert.ToTimeSpan(list[10]);
+			Cleanup.Timecode = XmlConvert.ToTimeSpan(fields[10]);
 		}
 	}
 }
