@@ -23,7 +23,7 @@ public class Schedule
 	/// <summary>
 	/// Only real shows are listed; WAIT fillers are left out.
 	/// </summary>
-	public IEnumerable<ShowEvent> ShowEventsByTime => eventList.Where((ShowEvent e) => e.EventType == EType.FILESHOW).OrderBy((ShowEvent e) => e.StartTime);
+	public IEnumerable<ShowEvent> ShowEventsByTime => eventList.Where(e => e.EventType == EType.FILESHOW).OrderBy(e => e.StartTime);
 
 	public Schedule()
 	{
@@ -64,17 +64,17 @@ public class Schedule
 	public void AddShowEvent(ShowEvent show)
 	{
 		// Finds the event whose range contains the new show's start time.
-		LinkedListNode<ShowEvent> linkedListNode = eventList.First;
-		for (WeekTime startTime = show.StartTime; linkedListNode != null && !startTime.InRange(linkedListNode.Value.StartTime, linkedListNode.Value.EndTime); linkedListNode = linkedListNode.Next)
+		LinkedListNode<ShowEvent> containingNode = eventList.First;
+		for (WeekTime startTime = show.StartTime; containingNode != null && !startTime.InRange(containingNode.Value.StartTime, containingNode.Value.EndTime); containingNode = containingNode.Next)
 		{
 		}
 		// Only reached if no event contains the start. This can only happen if the list no longer
 		// covers the whole week.
-		if (linkedListNode == null || FirstNode == null || LastNode == null)
+		if (containingNode == null || FirstNode == null || LastNode == null)
 		{
 			throw new InvalidOperationException("Invalid schedule - no events");
 		}
-		if (linkedListNode.Value.EventType != EType.WAIT)
+		if (containingNode.Value.EventType != EType.WAIT)
 		{
 			throw new InvalidOperationException("Cannot add event -- event conflict");
 		}
@@ -83,7 +83,7 @@ public class Schedule
 		// week. This is allowed only if it starts in the last WAIT and ends in the first WAIT. The
 		// first WAIT is then trimmed to begin at the show's end, and is removed if that leaves it
 		// empty.
-		if (!show.EndTime.BetweenEquals(linkedListNode.Value.StartTime, linkedListNode.Value.EndTime))
+		if (!show.EndTime.BetweenEquals(containingNode.Value.StartTime, containingNode.Value.EndTime))
 		{
 			if (!show.StartTime.BetweenEquals(LastNode.Value.StartTime, LastNode.Value.EndTime) || !show.EndTime.BetweenEquals(FirstNode.Value.StartTime, FirstNode.Value.EndTime) || FirstNode.Value.EventType != EType.WAIT || LastNode.Value.EventType != EType.WAIT)
 			{
@@ -108,41 +108,41 @@ public class Schedule
 			{
 				FirstNode.Value.StartTime = show.EndTime;
 				FirstNode.Value.EndTime = show.StartTime;
-				eventList.AddAfter(linkedListNode, show);
+				eventList.AddAfter(containingNode, show);
 				return;
 			}
-			ShowEvent showEvent = new ShowEvent();
-			showEvent.EventType = EType.WAIT;
-			showEvent.StartTime = show.EndTime;
-			showEvent.EndTime = linkedListNode.Value.EndTime;
-			linkedListNode.Value.EndTime = show.StartTime;
-			LinkedListNode<ShowEvent> node = eventList.AddAfter(linkedListNode, show);
-			eventList.AddAfter(node, showEvent);
+			ShowEvent trailingWait = new ShowEvent();
+			trailingWait.EventType = EType.WAIT;
+			trailingWait.StartTime = show.EndTime;
+			trailingWait.EndTime = containingNode.Value.EndTime;
+			containingNode.Value.EndTime = show.StartTime;
+			LinkedListNode<ShowEvent> showNode = eventList.AddAfter(containingNode, show);
+			eventList.AddAfter(showNode, trailingWait);
 		}
-		else if (linkedListNode.Value.StartTime.Equals(show.StartTime) && linkedListNode.Value.EndTime.Equals(show.EndTime))
+		else if (containingNode.Value.StartTime.Equals(show.StartTime) && containingNode.Value.EndTime.Equals(show.EndTime))
 		{
-			eventList.AddAfter(linkedListNode, show);
-			eventList.Remove(linkedListNode);
+			eventList.AddAfter(containingNode, show);
+			eventList.Remove(containingNode);
 		}
-		else if (linkedListNode.Value.StartTime.Equals(show.StartTime) && !linkedListNode.Value.EndTime.Equals(show.EndTime))
+		else if (containingNode.Value.StartTime.Equals(show.StartTime) && !containingNode.Value.EndTime.Equals(show.EndTime))
 		{
-			linkedListNode.Value.StartTime = show.EndTime;
-			eventList.AddBefore(linkedListNode, show);
+			containingNode.Value.StartTime = show.EndTime;
+			eventList.AddBefore(containingNode, show);
 		}
-		else if (!linkedListNode.Value.StartTime.Equals(show.StartTime) && linkedListNode.Value.EndTime.Equals(show.EndTime))
+		else if (!containingNode.Value.StartTime.Equals(show.StartTime) && containingNode.Value.EndTime.Equals(show.EndTime))
 		{
-			linkedListNode.Value.EndTime = show.StartTime;
-			eventList.AddAfter(linkedListNode, show);
+			containingNode.Value.EndTime = show.StartTime;
+			eventList.AddAfter(containingNode, show);
 		}
 		else
 		{
-			ShowEvent showEvent2 = new ShowEvent();
-			showEvent2.EventType = EType.WAIT;
-			showEvent2.StartTime = show.EndTime;
-			showEvent2.EndTime = linkedListNode.Value.EndTime;
-			linkedListNode.Value.EndTime = show.StartTime;
-			LinkedListNode<ShowEvent> node2 = eventList.AddAfter(linkedListNode, show);
-			eventList.AddAfter(node2, showEvent2);
+			ShowEvent trailingWait = new ShowEvent();
+			trailingWait.EventType = EType.WAIT;
+			trailingWait.StartTime = show.EndTime;
+			trailingWait.EndTime = containingNode.Value.EndTime;
+			containingNode.Value.EndTime = show.StartTime;
+			LinkedListNode<ShowEvent> showNode = eventList.AddAfter(containingNode, show);
+			eventList.AddAfter(showNode, trailingWait);
 		}
 	}
 
@@ -151,22 +151,21 @@ public class Schedule
 	/// </summary>
 	public string ToText()
 	{
-		IEnumerable<ShowEvent> enumerable = eventList;
-		List<string> list = new List<string>();
-		foreach (ShowEvent item in enumerable)
+		List<string> showTexts = new List<string>();
+		foreach (ShowEvent showEvent in eventList)
 		{
-			if (item.EventType == EType.FILESHOW)
+			if (showEvent.EventType == EType.FILESHOW)
 			{
-				list.Add(item.ToText());
+				showTexts.Add(showEvent.ToText());
 			}
 		}
-		return Serialize.ListToText(list);
+		return Serialize.ListToText(showTexts);
 	}
 
 	private void ResetEventList()
 	{
 		eventList.Clear();
-		ShowEvent showEvent = ShowEvent.CreateWaitEvent(new WeekTime(0), 604800);
+		ShowEvent showEvent = ShowEvent.CreateWaitEvent(new WeekTime(0), TimeConstants.SecondsOneWeek);
 		eventList.AddLast(showEvent);
 	}
 }
