@@ -218,7 +218,7 @@ public class ScheduleEntry
         var foundAnOverlap = false;
         var curDate = start;
         // At most seven days are scanned, enough to meet every weekday once.
-        while (curDate <= end && !foundAnOverlap && dayCount < 7)
+        while (curDate <= end && !foundAnOverlap && dayCount < TimeConstants.DaysPerWeek)
             if (overlappingDaysOfWeek.Contains(curDate.DayOfWeek))
             {
                 foundAnOverlap = true;

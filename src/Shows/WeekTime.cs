@@ -13,28 +13,28 @@ namespace ZenriVel.DotNetShared.Shows
         {
             // Adding 604800, the seconds in a week, before the modulo wraps values down to minus
             // one week into range, so -1 becomes 604799, Saturday 23:59:59.
-            TimeVal = (timeValue + 604800) % 604800;
+            TimeVal = (timeValue + TimeConstants.SecondsOneWeek) % TimeConstants.SecondsOneWeek;
 
-            Day = (DayOfWeek)(TimeVal / 86400);
-            int dayTime = TimeVal % 86400;
+            Day = (DayOfWeek)(TimeVal / TimeConstants.SecondsOneDay);
+            int dayTime = TimeVal % TimeConstants.SecondsOneDay;
 
-            Hour = dayTime / 3600;
-            int hourTime = dayTime % 3600;
+            Hour = dayTime / TimeConstants.SecondsOneHour;
+            int hourTime = dayTime % TimeConstants.SecondsOneHour;
 
-            Minute = hourTime / 60;
-            Second = hourTime % 60;
+            Minute = hourTime / TimeConstants.SecondsOneMinute;
+            Second = hourTime % TimeConstants.SecondsOneMinute;
         }
 
         public WeekTime(DayOfWeek day, int hour, int minute, int second)
         {
             // Hour, minute and second are clamped rather than rolled over, so 25 hours becomes 23
             // and never moves to the next day.
-            Day = (DayOfWeek)(((int)day + 7) % 7);
+            Day = (DayOfWeek)(((int)day + TimeConstants.DaysPerWeek) % TimeConstants.DaysPerWeek);
             Hour = Math.Clamp(hour, 0, 23);
             Minute = Math.Clamp(minute, 0, 59);
             Second = Math.Clamp(second, 0, 59);
 
-            TimeVal = (int)Day * 86400 + Hour * 3600 + Minute * 60 + Second;
+            TimeVal = (int)Day * TimeConstants.SecondsOneDay + Hour * TimeConstants.SecondsOneHour + Minute * TimeConstants.SecondsOneMinute + Second;
         }
 
         public WeekTime(DateTime date) : this(date.DayOfWeek, date.Hour, date.Minute, date.Second)
@@ -75,7 +75,7 @@ namespace ZenriVel.DotNetShared.Shows
             }
         }
 
-        public int DaySecond => TimeVal - (int)Day * 86400;
+        public int DaySecond => TimeVal - (int)Day * TimeConstants.SecondsOneDay;
 
         public string ToText() => Serialize.LongToText(TimeVal);
 
@@ -97,7 +97,7 @@ namespace ZenriVel.DotNetShared.Shows
         /// Result is always in 0 to 604799, measuring forward from the other time, so Sunday 00:00
         /// minus Saturday 23:59:59 is 1.
         /// </summary>
-        public int Minus(WeekTime otherTime) => (TimeVal - otherTime.TimeVal + 604800) % 604800;
+        public int Minus(WeekTime otherTime) => (TimeVal - otherTime.TimeVal + TimeConstants.SecondsOneWeek) % TimeConstants.SecondsOneWeek;
 
         public override string ToString() => Day.ToString().Substring(0, 3) + Hour.ToString() + Minute.ToString() + Second.ToString();
 
