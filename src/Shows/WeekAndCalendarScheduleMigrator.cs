@@ -124,9 +124,9 @@ namespace ZenriVel.DotNetShared.Shows
             {
                 var scheduleEntries = new List<Internal.ScheduleEntry>();
 
-                if (showWeeklyEntriesLookup.TryGetValue(filename, out var list))
+                if (showWeeklyEntriesLookup.TryGetValue(filename, out var weeklyEntries))
                 {
-                    scheduleEntries.AddRange(MapReduceWeeklyEntries(list));
+                    scheduleEntries.AddRange(MapReduceWeeklyEntries(weeklyEntries));
                 }
 
                 if (showCalendarEntriesLookup.TryGetValue(filename, out var calendarEntries))
@@ -218,13 +218,13 @@ namespace ZenriVel.DotNetShared.Shows
 
             // Entries are grouped on both start and end time so only identical time windows have
             // their days combined; Distinct drops days repeated across entries.
-            foreach (var dateGrouping in showWeeklyEntries.GroupBy(x => x.StartTime))
+            foreach (var startTimeGrouping in showWeeklyEntries.GroupBy(x => x.StartTime))
             {
-                foreach (var timeGrouping in dateGrouping.GroupBy(x => x.EndTime))
+                foreach (var endTimeGrouping in startTimeGrouping.GroupBy(x => x.EndTime))
                 {
-                    var daysOfWeek = timeGrouping.SelectMany(x => x.DaysOfWeek).Distinct();
+                    var daysOfWeek = endTimeGrouping.SelectMany(x => x.DaysOfWeek).Distinct();
 
-                    showMergedWeeklyEntries.Add(new WeeklyScheduleEntry(dateGrouping.Key, timeGrouping.Key, daysOfWeek));
+                    showMergedWeeklyEntries.Add(new WeeklyScheduleEntry(startTimeGrouping.Key, endTimeGrouping.Key, daysOfWeek));
                 }
             }
 
@@ -256,43 +256,43 @@ namespace ZenriVel.DotNetShared.Shows
         {
             var showMergedCalendarEntries = new List<CalendarScheduleEntry>();
 
-            foreach (var dateGrouping in showCalendarEntries.GroupBy(x => x.StartTime))
+            foreach (var startTimeGrouping in showCalendarEntries.GroupBy(x => x.StartTime))
             {
-                foreach (var timeGrouping in dateGrouping.GroupBy(x => x.EndTime))
+                foreach (var endTimeGrouping in startTimeGrouping.GroupBy(x => x.EndTime))
                 {
                     // Sorting by date lets a single pass find runs; dates more than one day after
                     // the previous entry start a new run. For example 1, 2, 3 and 6 December give
                     // the ranges 1 to 3 and 6 to 6.
-                    using var enumerator = timeGrouping.OrderBy(x => x.StartDate).GetEnumerator();
+                    using var enumerator = endTimeGrouping.OrderBy(x => x.StartDate).GetEnumerator();
                     if (!enumerator.MoveNext()) continue;
 
-                    var startEntry = enumerator.Current;
-                    var contiguousStates = new List<CalendarScheduleEntry> { enumerator.Current };
+                    var previousEntry = enumerator.Current;
+                    var contiguousEntries = new List<CalendarScheduleEntry> { enumerator.Current };
 
                     while (enumerator.MoveNext())
                     {
                         var currentEntry = enumerator.Current;
-                        var dateDifference = currentEntry.StartDate - startEntry.StartDate;
+                        var dateDifference = currentEntry.StartDate - previousEntry.StartDate;
 
                         // A difference of 0 (same date twice) or 1 keeps extending the current
                         // run, so duplicate dates do not split a range.
                         if (dateDifference.Days > 1)
                         {
-                            showMergedCalendarEntries.Add(new CalendarScheduleEntry(contiguousStates.First(), contiguousStates.Last()));
-                            contiguousStates.Clear();
+                            showMergedCalendarEntries.Add(new CalendarScheduleEntry(contiguousEntries.First(), contiguousEntries.Last()));
+                            contiguousEntries.Clear();
                         }
 
-                        contiguousStates.Add(currentEntry);
+                        contiguousEntries.Add(currentEntry);
                         // Comparing against the previous entry rather than the first of the run
                         // lets a run grow over any number of consecutive days.
-                        startEntry = currentEntry;
+                        previousEntry = currentEntry;
                     }
 
                     // Flushes the last run, which the loop never adds because only a gap triggers
                     // a flush.
-                    if (contiguousStates.Any())
+                    if (contiguousEntries.Any())
                     {
-                        showMergedCalendarEntries.Add(new CalendarScheduleEntry(contiguousStates.First(), contiguousStates.Last()));
+                        showMergedCalendarEntries.Add(new CalendarScheduleEntry(contiguousEntries.First(), contiguousEntries.Last()));
                     }
                 }
             }
@@ -448,7 +448,7 @@ namespace ZenriVel.DotNetShared.Shows
     {
         public CalendarScheduleEntry(Date referenceDate, WeekTime startTime, WeekTime endTime)
         {
-            StartDate = new DateTime((int)referenceDate.Year, (int)referenceDate.Month, (int)referenceDate.Day);
+            StartDate = new DateTime(referenceDate.Year, referenceDate.Month, referenceDate.Day);
             EndDate = StartDate;
 
             StartTime = new TimeSpan(startTime.Hour, startTime.Minute, startTime.Second);
