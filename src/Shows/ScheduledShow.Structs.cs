@@ -22,14 +22,14 @@ public static class ScheduledShowExtensions {
           // An overnight entry's end date is pushed one day later by GetReferenceEndDate, so its
           // final night still counts; with no end date the reference day itself is used, which
           // never excludes.
-          if (entry.StartDate.HasValue && entry.StartDate.Value > referenceDate || ScheduledShowExtensions.GetReferenceEndDate(entry, reference) < referenceDate)
+          if (entry.StartDate.HasValue && entry.StartDate.Value > referenceDate || GetReferenceEndDate(entry, reference) < referenceDate)
             continue;
-          DateTime referenceStart = ScheduledShowExtensions.GetReferenceStart(entry, reference);
+          DateTime referenceStart = GetReferenceStart(entry, reference);
           // referenceStart.Date is midnight of the start day, so any entry starting on this day or
           // the day before passes; only a computed start on a later day is skipped.
           if (referenceStart.Date > reference)
             continue;
-          DateTime referenceEnd = ScheduledShowExtensions.GetReferenceEnd(entry, reference);
+          DateTime referenceEnd = GetReferenceEnd(entry, reference);
           if (referenceEnd < reference)
             continue;
           yield return new ScheduledShowTimeEntry(show, entry, referenceStart, referenceEnd);
@@ -44,8 +44,8 @@ public static class ScheduledShowExtensions {
       // Every entry is emitted regardless of IsActive, weekday or date range.
       foreach (ScheduleEntry entry in scheduledShow.ScheduleEntries)
       {
-        DateTime referenceStart = ScheduledShowExtensions.GetReferenceStart(entry, reference);
-        DateTime referenceEnd = ScheduledShowExtensions.GetReferenceEnd(entry, reference);
+        DateTime referenceStart = GetReferenceStart(entry, reference);
+        DateTime referenceEnd = GetReferenceEnd(entry, reference);
         yield return new ScheduledShowTimeEntry(scheduledShow, entry, referenceStart, referenceEnd);
       }
     }
@@ -62,8 +62,8 @@ public static class ScheduledShowExtensions {
         {
           if (!entry.DaysOfWeek.Contains(reference.DayOfWeek))
             continue;
-          DateTime referenceStart = ScheduledShowExtensions.GetReferenceStart(entry, reference);
-          DateTime referenceEnd = ScheduledShowExtensions.GetReferenceEnd(entry, reference);
+          DateTime referenceStart = GetReferenceStart(entry, reference);
+          DateTime referenceEnd = GetReferenceEnd(entry, reference);
           // Unlike ShowsOnDate, active date ranges are not checked here; only weekday and the
           // computed end day filter entries.
           if (referenceEnd.Date < reference.Date)
@@ -99,11 +99,11 @@ public static class ScheduledShowExtensions {
     /// <summary>Get if either dates are set</summary>
     public static bool HasDates(this ScheduleEntry entry)
     {
-      DateOnly? startDate = entry.StartDate;
-      if (startDate.HasValue)
+      DateOnly? date = entry.StartDate;
+      if (date.HasValue)
         return true;
-      startDate = entry.EndDate;
-      return startDate.HasValue;
+      date = entry.EndDate;
+      return date.HasValue;
     }
 
     public static ScheduleConflictInfo? GetConflict (
@@ -130,69 +130,69 @@ public static class ScheduledShowExtensions {
       }
       else if (entry.ScheduleEntry.EndTime.Hour >= 12 && entry.ScheduleEntry.EndTime <= entry.ScheduleEntry.StartTime)
         return ScheduleConflict.BACKWARDS;
-      DateOnly? startDate = entry.ScheduleEntry.StartDate;
+      DateOnly? date = entry.ScheduleEntry.StartDate;
       // Missing dates become open bounds, so a range is only backwards when both are set or one is
       // set beyond the open default.
-      DateOnly valueOrDefault1 = startDate.GetValueOrDefault(DateOnly.MinValue);
-      startDate = entry.ScheduleEntry.EndDate;
-      DateOnly valueOrDefault2 = startDate.GetValueOrDefault(DateOnly.MaxValue);
-      if (valueOrDefault1 > valueOrDefault2)
+      DateOnly firstDate = date.GetValueOrDefault(DateOnly.MinValue);
+      date = entry.ScheduleEntry.EndDate;
+      DateOnly lastDate = date.GetValueOrDefault(DateOnly.MaxValue);
+      if (firstDate > lastDate)
         return ScheduleConflict.BACKWARD_DATES;
       // Date ranges are compared only when both entries have dates; when neither has dates,
       // overlap needs a shared weekday. A dated entry against an undated one is never a conflict.
       if (entry.ScheduleEntry.HasDates() && other.ScheduleEntry.HasDates())
       {
-        startDate = entry.ScheduleEntry.StartDate;
+        date = entry.ScheduleEntry.StartDate;
         // The ranges overlap when this entry's start or end falls inside the other's range, or the
         // other's start falls inside this one, which catches a range that fully contains the other.
-        if (startDate.GetValueOrDefault(DateOnly.MinValue).Between(other.ScheduleEntry.StartDate, other.ScheduleEntry.EndDate))
-          return ScheduledShowExtensions.GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
-        startDate = entry.ScheduleEntry.EndDate;
-        if (startDate.GetValueOrDefault(DateOnly.MaxValue).Between(other.ScheduleEntry.StartDate, other.ScheduleEntry.EndDate))
-          return ScheduledShowExtensions.GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
-        startDate = other.ScheduleEntry.StartDate;
-        if (startDate.GetValueOrDefault(DateOnly.MinValue).Between(entry.ScheduleEntry.StartDate, entry.ScheduleEntry.EndDate))
-          return ScheduledShowExtensions.GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
+        if (date.GetValueOrDefault(DateOnly.MinValue).Between(other.ScheduleEntry.StartDate, other.ScheduleEntry.EndDate))
+          return GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
+        date = entry.ScheduleEntry.EndDate;
+        if (date.GetValueOrDefault(DateOnly.MaxValue).Between(other.ScheduleEntry.StartDate, other.ScheduleEntry.EndDate))
+          return GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
+        date = other.ScheduleEntry.StartDate;
+        if (date.GetValueOrDefault(DateOnly.MinValue).Between(entry.ScheduleEntry.StartDate, entry.ScheduleEntry.EndDate))
+          return GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
       }
-      else if (!entry.ScheduleEntry.HasDates() && !other.ScheduleEntry.HasDates() && entry.ScheduleEntry.DaysOfWeek.Where<DayOfWeek>((Func<DayOfWeek, bool>) (d => other.ScheduleEntry.DaysOfWeek.Contains(d))).Any<DayOfWeek>())
-        return ScheduledShowExtensions.GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
+      else if (!entry.ScheduleEntry.HasDates() && !other.ScheduleEntry.HasDates() && entry.ScheduleEntry.DaysOfWeek.Where(d => other.ScheduleEntry.DaysOfWeek.Contains(d)).Any())
+        return GetDayConflict(entry.ScheduleEntry, other.ScheduleEntry);
       return ScheduleConflict.NONE;
     }
 
-    private static bool Between(this TimeOnly a, TimeOnly b, TimeOnly c)
+    private static bool Between(this TimeOnly value, TimeOnly start, TimeOnly end)
     {
       // Strictly between: touching bounds such as one show ending at 20:00 and the next starting
       // at 20:00 do not count. A range whose start is later than its end runs past midnight.
-      return b <= c ? b < a && a < c : b < a || a < c;
+      return start <= end ? start < value && value < end : start < value || value < end;
     }
 
     private static bool Between(
-      this DateOnly a,
-      DateOnly? b,
-      DateOnly? c)
+      this DateOnly value,
+      DateOnly? start,
+      DateOnly? end)
     {
-      DateOnly? nullable = b;
+      DateOnly? nullable = start;
       DateOnly dateOnly = nullable.GetValueOrDefault();
       if (!nullable.HasValue)
       {
         dateOnly = DateOnly.MinValue;
-        b = new DateOnly?(dateOnly);
+        start = new DateOnly?(dateOnly);
       }
-      nullable = c;
+      nullable = end;
       dateOnly = nullable.GetValueOrDefault();
       if (!nullable.HasValue)
       {
         dateOnly = DateOnly.MaxValue;
-        c = new DateOnly?(dateOnly);
+        end = new DateOnly?(dateOnly);
       }
-      nullable = b;
-      dateOnly = a;
+      nullable = start;
+      dateOnly = value;
       // Inclusive on both ends, unlike the time overload; null bounds were widened to
       // MinValue/MaxValue above.
       if ((nullable.HasValue ? (nullable.GetValueOrDefault() <= dateOnly ? 1 : 0) : 0) == 0)
         return false;
-      dateOnly = a;
-      nullable = c;
+      dateOnly = value;
+      nullable = end;
       return nullable.HasValue && dateOnly <= nullable.GetValueOrDefault();
     }
 
@@ -209,20 +209,12 @@ public static class ScheduledShowExtensions {
         // of 01:00 on the 10th gives a start of 22:00 on the 9th.
         if (e.EndTime < e.StartTime)
         {
-          TimeSpan timeOfDay = reference.TimeOfDay;
-          TimeOnly endTime = e.EndTime;
-          TimeSpan timeSpan = endTime.ToTimeSpan();
-          if (timeOfDay <= timeSpan)
+          if (reference.TimeOfDay <= e.EndTime.ToTimeSpan())
           {
-            DateTime date = reference.Date;
-            date = date.AddDays(-1.0);
-            endTime = e.StartTime;
-            return date.Add(endTime.ToTimeSpan());
+            return reference.Date.AddDays(-1.0).Add(e.StartTime.ToTimeSpan());
           }
         }
-        DateTime date1 = reference.Date;
-        TimeOnly startTime = e.StartTime;
-        return date1.Add(startTime.ToTimeSpan());
+        return reference.Date.Add(e.StartTime.ToTimeSpan());
       }
       catch (ArgumentOutOfRangeException)
       {
@@ -242,20 +234,12 @@ public static class ScheduledShowExtensions {
         // today.
         if (e.EndTime < e.StartTime)
         {
-          TimeSpan timeOfDay = reference.TimeOfDay;
-          TimeOnly endTime = e.EndTime;
-          TimeSpan timeSpan = endTime.ToTimeSpan();
-          if (timeOfDay > timeSpan)
+          if (reference.TimeOfDay > e.EndTime.ToTimeSpan())
           {
-            DateTime date = reference.Date;
-            date = date.AddDays(1.0);
-            endTime = e.EndTime;
-            return date.Add(endTime.ToTimeSpan());
+            return reference.Date.AddDays(1.0).Add(e.EndTime.ToTimeSpan());
           }
         }
-        DateTime date1 = reference.Date;
-        TimeOnly endTime1 = e.EndTime;
-        return date1.Add(endTime1.ToTimeSpan());
+        return reference.Date.Add(e.EndTime.ToTimeSpan());
       }
       catch (ArgumentOutOfRangeException)
       {
@@ -269,12 +253,12 @@ public static class ScheduledShowExtensions {
       {
         if (!e.EndDate.HasValue)
           return DateOnly.FromDateTime(reference);
-        DateOnly dateOnly = e.EndDate.Value;
-        if (dateOnly == DateOnly.MaxValue)
+        DateOnly endDate = e.EndDate.Value;
+        if (endDate == DateOnly.MaxValue)
           return DateOnly.MaxValue;
         // An overnight run starting on the last date ends on the next day, so the last date is
         // extended by one.
-        return e.EndTime < e.StartTime ? dateOnly.AddDays(1) : dateOnly;
+        return e.EndTime < e.StartTime ? endDate.AddDays(1) : endDate;
       }
       catch (ArgumentOutOfRangeException)
       {
@@ -282,7 +266,7 @@ public static class ScheduledShowExtensions {
       }
     }
 
-    internal static ZenriVel.DotNetShared.Shows.ScheduleConflict GetDayConflict(
+    internal static ScheduleConflict GetDayConflict(
       ScheduleEntry entry1,
       ScheduleEntry entry2)
     {
