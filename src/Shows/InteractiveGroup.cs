@@ -257,7 +257,7 @@ namespace ZenriVel.DotNetShared.Shows
 			// Description, 2 Independent, 3 Interruptible, 4 MusicalAllowed, 5 Name, 6 nested
 			// sequence list, 7 LightsOffAtEnd. Any new field must go at the end so that seven- and
 			// eight-field text still parses.
-			string[] ss =
+			string[] fields =
 			[
 				Serialize.LongToText(this.TriggeredSequences.Count),
 				Serialize.StringToText(this.Description),
@@ -270,7 +270,7 @@ namespace ZenriVel.DotNetShared.Shows
 				Serialize.BooleanToText(this.LightsOffAtEnd)
 			];
 			// The nested triggered-sequence list is a single element of this outer list.
-			return Serialize.ListToText(ss);
+			return Serialize.ListToText(fields);
 		}
 
 		/// <summary>

@@ -35,8 +35,7 @@ namespace ZenriVel.DotNetShared.Shows {
 		public static string BuildDefaultTriggerName(byte network, byte unitId, short inputNumber) {
 			string net = NetworkPreferences.Instance.GetRallerexNetName(network);
 			string unit = NetworkPreferences.UnitNameRALLEREX(true, unitId);
-			string triggerDesc = $"{net}, {unit}, Input {inputNumber}";
-			return triggerDesc;
+			return $"{net}, {unit}, Input {inputNumber}";
 		}
 
 		/// <summary>
