@@ -37,22 +37,22 @@ namespace ZenriVel.DotNetShared.Shows
         /// <returns>A <see cref="YearSchedule" /> created from the text</returns>
         public static YearSchedule FromText(string text)
         {
-            var ys = new YearSchedule();
-            var list = Serialize.ListFromText(text);
-            foreach (var s in list)
+            var yearSchedule = new YearSchedule();
+            var records = Serialize.ListFromText(text);
+            foreach (var record in records)
             {
-                var year = Serialize.ListFromText(s);
+                var fields = Serialize.ListFromText(record);
                 // Each record must hold exactly a date and its schedule; anything else aborts the
                 // whole load.
-                if (year.Count != 2)
-                    throw new FormatException("Unexpected number of fields in serialized calendar: " + year.Count);
+                if (fields.Count != 2)
+                    throw new FormatException("Unexpected number of fields in serialized calendar: " + fields.Count);
 
-                var d = new Date(year[0]);
-                var sc = Schedule.FromText(year[1]);
-                ys.AddSchedule(d, sc);
+                var date = new Date(fields[0]);
+                var schedule = Schedule.FromText(fields[1]);
+                yearSchedule.AddSchedule(date, schedule);
             }
 
-            return ys;
+            return yearSchedule;
         }
 
         public void Save(string filename)
@@ -63,16 +63,16 @@ namespace ZenriVel.DotNetShared.Shows
 
         public string ToText()
         {
-            var list = new List<string>();
+            var records = new List<string>();
 
             foreach (var kv in scheduleList)
             {
-                var s = new[] { kv.Key.ToText(), kv.Value.ToText() };
-                list.Add(Serialize.ListToText(s));
+                var fields = new[] { kv.Key.ToText(), kv.Value.ToText() };
+                records.Add(Serialize.ListToText(fields));
             }
 
             // An empty schedule saves as an empty string rather than an empty serialized list.
-            return list.Count > 0 ? Serialize.ListToText(list) : string.Empty;
+            return records.Count > 0 ? Serialize.ListToText(records) : string.Empty;
         }
 
         public void AddSchedule(Date date, Schedule schedule)
